@@ -1,0 +1,173 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace DrariRia
+{
+   public class Tcp_Server
+    {
+        Thread threadWatch = null;
+        Socket socketWatch = null;
+        public Action<string,bool> TcpConnectEvent;
+        public Action<string, byte[]> TcpReceiveEvent;
+        public Dictionary<string, Socket> dictSocket = new Dictionary<string, Socket>();
+        public Dictionary<string, Thread> dictThread = new Dictionary<string, Thread>();
+
+        private string _serverIp = "127.0.0.1";
+        public string ServerIp
+        {
+            get
+            {
+                return _serverIp;
+            }
+            set
+            {
+                _serverIp = value;
+            }
+        }
+
+        private int _serverPort = 1234;
+        public int ServerPort
+        {
+            get
+            {
+                return _serverPort;
+            }
+
+            set
+            {
+                _serverPort = value;
+            }
+        }
+
+
+
+        public bool OpenTcpListen()
+        {
+
+            try
+            {
+                TcpConnectEvent?.Invoke("", true);
+                socketWatch = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+                IPAddress ip = IPAddress.Parse(_serverIp);
+                IPEndPoint endPoint = new IPEndPoint(ip, _serverPort);
+                socketWatch.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                socketWatch.Bind(endPoint);
+
+                socketWatch.Listen(16);
+                threadWatch = new Thread(WatchConnecting)
+                {
+                    IsBackground = true
+                };
+                threadWatch.Start();
+                return true;
+            }
+            catch (Exception e)
+            {
+                System.Windows.Forms.MessageBox.Show("异常：" + e.Message, "服务器侦听", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                return false;
+            }
+        }
+
+        void WatchConnecting()
+        {
+            while (true)
+            {
+                Socket sokConnection = socketWatch.Accept();
+                string remoteIp = sokConnection.RemoteEndPoint.ToString().Split(':')[0];
+                if (!dictSocket.ContainsKey(remoteIp))
+                    dictSocket.Add(remoteIp, sokConnection);
+                else
+                    dictSocket[remoteIp] = sokConnection;
+                
+                Thread thradClient = new Thread(ReceiveMsg)
+                {
+                    IsBackground = true
+                };
+                thradClient.Start(sokConnection);
+                if (!dictThread.ContainsKey(remoteIp))
+                    dictThread.Add(remoteIp, thradClient);
+                else
+                    dictThread[remoteIp] = thradClient;
+
+
+                TcpConnectEvent?.Invoke(remoteIp, true);
+
+            }
+        }
+
+
+        void ReceiveMsg(object sokConnectionparn)
+        {
+            Socket sokConnection = sokConnectionparn as Socket;
+            string remoteIp = sokConnection.RemoteEndPoint.ToString().Split(':')[0];
+            try
+            {
+                while (true)
+                {
+                    byte[] recString = new byte[1024];
+                    int length = sokConnection.Receive(recString);
+                    if (length > 0)
+                    {
+                        byte[] contain = new byte[length];
+                        Array.Copy(recString, contain, length);
+                        TcpReceiveEvent?.Invoke(remoteIp, contain);
+                    }
+                    else
+                        dictThread[remoteIp].Abort();
+                }
+            }
+            catch (Exception)
+            {
+                if (dictSocket.ContainsKey(remoteIp))
+                    dictSocket.Remove(remoteIp);
+                if (dictThread.ContainsKey(remoteIp))
+                    dictThread.Remove(remoteIp);
+                TcpConnectEvent?.Invoke(remoteIp, false);
+            }
+        }
+        public void CloseTcpConnect(string ip)
+        {
+            if (dictSocket.ContainsKey(ip))
+            {
+                dictThread[ip].Abort();
+                dictSocket[ip].Close();
+            }
+        }
+        public void CloseTcpListen()
+        {
+        }
+        public bool SendServerMsg(string IP, string SendData)
+        {
+            try
+            {
+                byte[] sendData = System.Text.Encoding.ASCII.GetBytes(SendData);
+                if (dictSocket.ContainsKey(IP))
+                    dictSocket[IP].Send(sendData);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+        public bool SendServerMsg(string IP, byte[] SendData)
+        {
+            try
+            {
+                if (dictSocket.ContainsKey(IP))
+                    dictSocket[IP].Send(SendData);
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+    }
+}

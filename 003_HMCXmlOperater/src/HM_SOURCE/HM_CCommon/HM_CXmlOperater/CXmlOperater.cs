@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.Xml;
+
+namespace HM_CXmlOperater
+{
+
+    public class CXmlOperater
+    {
+
+        public static void CreateNewXmlFile(string xmlFileName)
+        {
+            XmlDocument xmldoc = new XmlDocument();
+            XmlNode node = xmldoc.CreateXmlDeclaration("1.0", "utf-8", "");
+            xmldoc.AppendChild(node);
+            XmlNode root = xmldoc.CreateElement("RootNode");
+            xmldoc.AppendChild(root);
+            XmlNode pNode1 = xmldoc.CreateNode(XmlNodeType.Element, "NodeNum", null);
+            CreateNode(xmldoc, pNode1, "Num", "");
+            root.AppendChild(pNode1);
+            XmlNode pNode2 = xmldoc.CreateNode(XmlNodeType.Element, "Node0", null);
+            CreateNode(xmldoc, pNode2, "NodeName", "");
+            CreateNode(xmldoc, pNode2, "NodeData", "");
+            root.AppendChild(pNode2);
+
+            try
+            {
+                xmldoc.Save(xmlFileName);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+
+        public static void CreateNewXmlFile(string xmlFileName,
+            string rootName, string subrootName, string subsubrootName, string ElementName)
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            XmlNode newNode = xmlDoc.CreateXmlDeclaration("1.0", "utf-8", "");
+            xmlDoc.AppendChild(newNode);
+            XmlNode root = xmlDoc.CreateElement(rootName);
+            xmlDoc.AppendChild(root);
+            XmlNode pNode1 = xmlDoc.CreateNode(XmlNodeType.Element, subrootName, null);
+            CreateNode(xmlDoc, pNode1, subsubrootName, "");
+            XmlNode pNode2 = xmlDoc.CreateNode(XmlNodeType.Element, subsubrootName, null);
+            CreateNode(xmlDoc, pNode2, ElementName, "0");
+
+            root.AppendChild(pNode2);
+
+            try
+            {
+                xmlDoc.Save(xmlFileName);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+
+        private static void CreateNode(XmlDocument xmlDoc, XmlNode parentNode, string name, string value)
+        {
+            XmlNode node = xmlDoc.CreateNode(XmlNodeType.Element, name, null);
+            node.InnerText = value;
+            parentNode.AppendChild(node);
+        }
+
+
+        public static void WriteItemToXml(string xmlFileName,
+            string rootName, string subrootName, string subsubrootName, string ElementName, string Value)
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            string fileName = xmlFileName.Replace(@"\", "-");
+            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, "-", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string folderName = "";
+            for (int i = 0; i < split.Length - 1; i++)
+            {
+                if (i == split.Length - 2)
+                    folderName += split[i];
+                else
+                    folderName = folderName + split[i] + @"\";
+            }
+            if (!Directory.Exists(folderName))
+                Directory.CreateDirectory(folderName);
+            if (!File.Exists(xmlFileName))
+            {
+                CreateNewXmlFile(xmlFileName, rootName, subrootName, subsubrootName, ElementName);
+            }
+
+            xmlDoc = new XmlDocument();
+            xmlDoc.Load(xmlFileName);
+
+            XmlNode root = xmlDoc.SelectSingleNode(rootName);
+            XmlNode sroot = root.SelectSingleNode(subrootName);
+
+            if (sroot == null)
+            {
+                sroot = xmlDoc.CreateElement(subrootName);
+                XmlNode ssroot = xmlDoc.CreateElement(subsubrootName);
+                if (Value != "")
+                {
+                    XmlElement ele = xmlDoc.CreateElement(ElementName);
+                    ele.InnerText = Value;
+                    ssroot.AppendChild(ele);
+                }
+                sroot.AppendChild(ssroot);
+                root.AppendChild(sroot);
+
+                xmlDoc.Save(xmlFileName);
+            }
+            else
+            {
+                XmlNode ssroot = sroot.SelectSingleNode(subsubrootName);
+                if (ssroot == null)
+                {
+                    ssroot = xmlDoc.CreateElement(subsubrootName);
+
+                    if (Value != "")
+                    {
+                        XmlElement ele = xmlDoc.CreateElement(ElementName);
+                        ele.InnerText = Value;
+                        ssroot.AppendChild(ele);
+                    }
+                    sroot.AppendChild(ssroot);
+                    root.AppendChild(sroot);
+
+                    xmlDoc.Save(xmlFileName);
+                }
+                else
+                {
+                    XmlNode element = ssroot.SelectSingleNode(ElementName);
+                    if (element == null)
+                        element = xmlDoc.CreateElement(ElementName);
+                    element.InnerText = Value;
+                    ssroot.AppendChild(element);
+                    sroot.AppendChild(ssroot);
+                    root.AppendChild(sroot);
+
+                    xmlDoc.Save(xmlFileName);
+                }
+            }
+        }
+
+        public static string ReadItemFromXml(string xmlFileName,
+            string rootName, string subrootName, string subsubrootName, string ElementName)
+        {
+            XmlDocument xmlDoc = new XmlDocument();
+            string fileName = xmlFileName.Replace(@"\", "-");
+            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, "-", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string folderName = "";
+            for (int i = 0; i < split.Length - 1; i++)
+            {
+                if (i == split.Length - 2)
+                    folderName += split[i];
+                else
+                    folderName = folderName + split[i] + @"\";
+            }
+            if (!Directory.Exists(folderName))
+                Directory.CreateDirectory(folderName);
+            if (!File.Exists(xmlFileName))
+            {
+                CreateNewXmlFile(xmlFileName, rootName, subrootName, subsubrootName, ElementName);
+            }
+
+            xmlDoc.Load(xmlFileName);
+            XmlNode root = xmlDoc.SelectSingleNode(rootName);
+            XmlNode sroot = root.SelectSingleNode(subrootName);
+            if (sroot != null)
+            {
+                XmlNode ssroot = sroot.SelectSingleNode(subsubrootName);
+                XmlElement el = ssroot == null ? null : (XmlElement)ssroot.SelectSingleNode(ElementName);
+                if (el != null)
+                {
+                    return el.InnerText;
+                }
+                else
+                {
+                    WriteItemToXml(xmlFileName, rootName, subrootName, subsubrootName, ElementName, "NULL");
+                    return "";
+                }
+            }
+            else
+            {
+                WriteItemToXml(xmlFileName, rootName, subrootName, subsubrootName, ElementName, "NULL");
+                return "";
+            }
+        }
+    }
+
+}
