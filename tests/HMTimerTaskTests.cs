@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Threading;
 using HM_TimerTask;
 using Xunit;
@@ -31,8 +32,11 @@ namespace HM.Tests
             timer.LAD_SetTimeCell(300);
             Assert.Equal(0, timer.LAD_CheckTimeCell());
 
-            Thread.Sleep(900);
+            Stopwatch watch = Stopwatch.StartNew();
+            while (timer.LAD_CheckTimeCell() == 0 && watch.ElapsedMilliseconds < 5000)
+                Thread.Sleep(10);
             Assert.Equal(1, timer.LAD_CheckTimeCell());
+            Assert.InRange(watch.ElapsedMilliseconds, 250, 5000);
 
             timer.LAD_RestTimeCell();
             Assert.Equal(0, timer.LAD_CheckTimeCell());

@@ -64,12 +64,11 @@ namespace DrariRia
         {
             if (tcpClient == null)//连接为空直接跳出
                 return;
-            tcpClient.Close();
-            if (receiveThread == null)
+            if (receiveThread != null && receiveThread != Thread.CurrentThread)
             {
-                return;
+                receiveThread.Abort();
             }
-            receiveThread.Abort();
+            tcpClient.Close();
         }
 
         public void ReceiveMsg()//接收消息

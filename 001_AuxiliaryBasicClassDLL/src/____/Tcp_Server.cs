@@ -134,12 +134,15 @@ namespace DrariRia
         {
             if (dictSocket.ContainsKey(ip))
             {
+                Socket sokConnection = dictSocket[ip];
                 dictThread[ip].Abort();
-                dictSocket[ip].Close();
+                sokConnection.Close();
             }
         }
         public void CloseTcpListen()
         {
+            threadWatch?.Abort();
+            socketWatch?.Close();
         }
         public bool SendServerMsg(string IP, string SendData)
         {
