@@ -7,7 +7,7 @@ namespace HM_CameraSDK
         public static HM_BaslerSDK BaslerSDK= new HM_BaslerSDK();
         public void HM_BaslerSDKInit()
         {
-
+            HM_HIVKVisionSDK.HivkVisionSDK.HM_HIVKVisionSDKInit();
         }
     }
 }

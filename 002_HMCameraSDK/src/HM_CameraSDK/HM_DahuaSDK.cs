@@ -46,7 +46,7 @@ namespace HM_CameraSDK
             }
             else
             {
-                for (int i = 0; i < CameraName.Count; i++)
+                for (int i = CameraName.Count - 1; i >= 0; i--)
                 {
                     SetHObjectLibraryValue(CameraName[i], cameralist[i]);
                     //打开相机

@@ -52,6 +52,7 @@ namespace HM_CameraSDK
                     {
                         CameraList.Remove(CameraName[i]);
                         CameraName.Remove(CameraName[i]);
+                        i--;
                     }
                 }
                 return 1;
