@@ -890,6 +890,24 @@ namespace DrariRia
                     Instruction[11] = Crcchecking(Instruction, 0, 11)[0];//校验CRC16
                     Instruction[12] = Crcchecking(Instruction, 0, 11)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 13);
+                    Thread.Sleep(10);//时间优化
+
+                    int count = Serialport.BytesToRead;
+                    Serialport.Read(buffer, 0, count);
+                    if (count > 5)
+                    {
+                        byte crc2 = buffer[count - 2];
+                        byte crc = buffer[count - 1];
+                        byte[] crc3 = Crcchecking(buffer, 0, (uint)(count - 2));
+                        if (crc2 == crc3[0] && crc == crc3[1])
+                        {
+                            byte station = buffer[1];//站号
+                            if (station == 0x10)
+                            {
+                                issuccess = true;
+                            }
+                        }
+                    }
                 }
             }
             catch { }
