@@ -29,10 +29,10 @@ namespace HM.Tests
         public void TTimer_ReportsTimeOutAfterItsIntervalUntilReset()
         {
             TTimer timer = new TTimer();
+            Stopwatch watch = Stopwatch.StartNew();
             timer.LAD_SetTimeCell(300);
             Assert.Equal(0, timer.LAD_CheckTimeCell());
 
-            Stopwatch watch = Stopwatch.StartNew();
             while (timer.LAD_CheckTimeCell() == 0 && watch.ElapsedMilliseconds < 5000)
                 Thread.Sleep(10);
             Assert.Equal(1, timer.LAD_CheckTimeCell());
