@@ -98,6 +98,7 @@ namespace HM.Tests
 
             Assert.Equal("Create Index", sql.SqlSeverCreateindex("绑定数据01", "Name"));
             Assert.StartsWith("Error:", sql.SqlSeverCreateindex("绑定数据01", "cod"));
+            Assert.Equal("Create Index", sql.SqlSeverCreateindex("Other", new[] { "Name", "cod" }));
 
             Assert.Equal("True", sql.SqlSeverDelete("绑定数据01", "Id", "2"));
             Assert.Equal("False", sql.SqlSeverDelete("绑定数据01", "Id", "2"));
@@ -106,9 +107,6 @@ namespace HM.Tests
             Assert.Equal(0, count);
             Assert.Equal("-1", sql.SqlSeverDrow("绑定数据01"));
             Assert.StartsWith("Error:", sql.SqlSeverDataCount("绑定数据01", out count));
-
-            CreateTable("Grouped", "");
-            Assert.Equal("Create Index", sql.SqlSeverCreateindex("Grouped", new[] { "Name", "cod" }));
         }
 
         [Fact]

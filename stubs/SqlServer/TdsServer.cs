@@ -287,6 +287,8 @@ namespace SqlServer
             sql = Regex.Replace(sql, @"^\s*SELECT\s+TOP\s+(\d+)\s*\*\s*FROM\s+(.*?)\s*$", "SELECT * FROM $2 LIMIT $1", options);
             sql = Regex.Replace(sql, @"^\s*SELECT\s+TABLE_NAME\s+as\s+(\w+)\s+from\s+information_schema\.TABLES\s+where\s+table_name\s+like\s",
                 "SELECT name AS $1 FROM sqlite_master WHERE type = 'table' AND name LIKE ", options);
+            // SQL Server names an index within its table, SQLite within the whole database.
+            sql = Regex.Replace(sql, @"^\s*CREATE\s+INDEX\s+(\w+)\s+ON\s+(\w+)\s*\(", "CREATE INDEX \"$1_$2\" ON \"$2\"(", options);
             sql = Regex.Replace(sql, @"^\s*(INSERT\s+INTO\s+\w+\s*\([^)]*\))\s*\(\s*(SELECT\s.*?)\)\s*$", "$1 $2", options);
             return sql;
         }
