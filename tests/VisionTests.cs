@@ -117,7 +117,7 @@ namespace HM.Tests
                 Assert.Equal(new Size(160, 120), dump.Size);
             Assert.Equal(0, vision.WriteImage(null, Path.Combine(folder, "none")));
 
-            HTuple tuple = ((HTuple)3).TupleConcat(-2.5).TupleConcat("mark");
+            HTuple tuple = ((HTuple)3).TupleConcat(-2.5).TupleConcat(1.0 / 3).TupleConcat("mark");
             vision.WriteTuple(tuple, Path.Combine(folder, "values.tup"));
             Assert.Equal(1, vision.ReadTuple(Path.Combine(folder, "values.tup"), out HTuple read));
             Assert.Equal(1, (int)read.TupleEqual(tuple));
@@ -137,6 +137,8 @@ namespace HM.Tests
             Assert.Null(region);
             Assert.Equal(1, vision.Threshold(image, out region, 100, 255));
             Assert.NotNull(region);
+            Assert.Equal(1, vision.ClosingCircle(region, out HObject closed, 3.5));
+            Assert.NotNull(closed);
             Assert.Equal(0, vision.AffineTransImage(null, out HObject affine, new HTuple(), "constant", "false"));
         }
     }

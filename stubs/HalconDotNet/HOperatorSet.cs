@@ -196,7 +196,7 @@ namespace HalconDotNet
         public static void WriteTuple(HTuple tuple, HTuple fileName)
         {
             File.WriteAllLines(fileName, tuple.Elements.Select(e =>
-                (e is long ? "i " : e is double ? "r " : "s ") + Convert.ToString(e, CultureInfo.InvariantCulture)));
+                (e is long ? "i " : e is double ? "r " : "s ") + (e is double real ? real.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(e, CultureInfo.InvariantCulture))));
         }
 
         public static void ReadTuple(HTuple fileName, out HTuple tuple)
@@ -313,6 +313,11 @@ namespace HalconDotNet
         public static void DilationCircle(HObject region, out HObject regionDilation, HTuple radius)
         {
             regionDilation = Empty(region);
+        }
+
+        public static void ClosingCircle(HObject region, out HObject regionClosing, HTuple radius)
+        {
+            regionClosing = Empty(region);
         }
 
         public static void OpeningRectangle1(HObject region, out HObject regionOpening, HTuple width, HTuple height)

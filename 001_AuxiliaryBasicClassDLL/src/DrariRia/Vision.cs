@@ -573,7 +573,7 @@ namespace DrariRia
                     regionOpening = null;
                     return 0;
                 }
-                HOperatorSet.DilationCircle(region, out regionOpening,radius);
+                HOperatorSet.ClosingCircle(region, out regionOpening,radius);
                 return 1;
             }
             catch
