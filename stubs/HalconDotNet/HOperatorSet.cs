@@ -196,7 +196,8 @@ namespace HalconDotNet
         public static void WriteTuple(HTuple tuple, HTuple fileName)
         {
             File.WriteAllLines(fileName, tuple.Elements.Select(e =>
-                (e is long ? "i " : e is double ? "r " : "s ") + (e is double real ? real.ToString("R", CultureInfo.InvariantCulture) : Convert.ToString(e, CultureInfo.InvariantCulture))));
+                e is double real ? "r " + real.ToString("R", CultureInfo.InvariantCulture)
+                : (e is long ? "i " : "s ") + Convert.ToString(e, CultureInfo.InvariantCulture)));
         }
 
         public static void ReadTuple(HTuple fileName, out HTuple tuple)
