@@ -61,16 +61,23 @@ namespace HM.Tests
             return client;
         }
 
+        // A client connected to the server at the port, both sides having seen the connection.
+        private Tcp_Client ConnectClient(int port)
+        {
+            Tcp_Client client = NewClient(port);
+            Assert.True(client.OpenTcpConnect());
+            Expect(clientEvents, "connect True");
+            Expect(serverEvents, "connect 127.0.0.1 True");
+            return client;
+        }
+
         [Fact]
         public void ServerAndClient_ExchangeDataAndSeeConnectionsClose()
         {
             int port = FreePort();
             Tcp_Server server = OpenServer(port);
 
-            Tcp_Client client = NewClient(port);
-            Assert.True(client.OpenTcpConnect());
-            Expect(clientEvents, "connect True");
-            Expect(serverEvents, "connect 127.0.0.1 True");
+            Tcp_Client client = ConnectClient(port);
 
             client.SendMsg(Encoding.ASCII.GetBytes("T1,OK"));
             Expect(serverEvents, "receive 127.0.0.1 T1,OK");
@@ -86,11 +93,8 @@ namespace HM.Tests
             Expect(serverEvents, "connect 127.0.0.1 False");
             Assert.False(server.dictSocket.ContainsKey("127.0.0.1"));
 
-            Tcp_Client second = NewClient(port);
             while (clientEvents.TryTake(out string stale, 200)) { }
-            Assert.True(second.OpenTcpConnect());
-            Expect(clientEvents, "connect True");
-            Expect(serverEvents, "connect 127.0.0.1 True");
+            Tcp_Client second = ConnectClient(port);
             second.SendMsg("T3,OK");
             Expect(serverEvents, "receive 127.0.0.1 T3,OK");
             Settle();
@@ -115,10 +119,7 @@ namespace HM.Tests
         {
             int port = FreePort();
             Tcp_Server server = OpenServer(port);
-            Tcp_Client client = NewClient(port);
-            Assert.True(client.OpenTcpConnect());
-            Expect(clientEvents, "connect True");
-            Expect(serverEvents, "connect 127.0.0.1 True");
+            Tcp_Client client = ConnectClient(port);
 
             Settle();
             server.CloseTcpListen();
