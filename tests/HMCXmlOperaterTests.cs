@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using HM_CXmlOperater;
 using Xunit;
@@ -25,7 +27,7 @@ namespace HM.Tests
             Assert.NotNull(doc.SelectSingleNode("RootNode/Node0/NodeName"));
             Assert.NotNull(doc.SelectSingleNode("RootNode/Node0/NodeData"));
             doc.Load(items);
-            Assert.Equal("0", doc.SelectSingleNode("Root/SubSub/Item").InnerText);
+            Assert.Equal("0", doc.SelectSingleNode("Root/Sub/SubSub/Item").InnerText);
         }
 
         [Fact]
@@ -41,6 +43,17 @@ namespace HM.Tests
             Assert.True(File.Exists(Path.Combine(folder, "conf", "camera.xml")));
             Assert.Equal("4000", CXmlOperater.ReadItemFromXml(file, "Root", "Camera", "Cam1", "Exposure"));
             Assert.Equal("2", CXmlOperater.ReadItemFromXml(file, "Root", "Camera", "Cam2", "Gain"));
+
+            string dashed = folder + "\\conf-2\\camera.xml";
+            CXmlOperater.WriteItemToXml(dashed, "Root", "Camera", "Cam1", "Exposure", "3000");
+            Assert.Equal("3000", CXmlOperater.ReadItemFromXml(dashed, "Root", "Camera", "Cam1", "Exposure"));
+            Assert.Equal(new[] { "conf", "conf-2" }, Directory.GetDirectories(folder).Select(Path.GetFileName).OrderBy(name => name));
+
+            // A bare file name is in the current folder.
+            string bare = "hmtests" + Guid.NewGuid().ToString("N") + ".xml";
+            CXmlOperater.WriteItemToXml(bare, "Root", "Camera", "Cam1", "Exposure", "3500");
+            Assert.Equal("3500", CXmlOperater.ReadItemFromXml(bare, "Root", "Camera", "Cam1", "Exposure"));
+            File.Delete(bare);
         }
 
         [Fact]

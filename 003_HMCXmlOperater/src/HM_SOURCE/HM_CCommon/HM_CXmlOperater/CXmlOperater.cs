@@ -30,6 +30,7 @@ namespace HM_CXmlOperater
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
@@ -42,11 +43,11 @@ namespace HM_CXmlOperater
             XmlNode root = xmlDoc.CreateElement(rootName);
             xmlDoc.AppendChild(root);
             XmlNode pNode1 = xmlDoc.CreateNode(XmlNodeType.Element, subrootName, null);
-            CreateNode(xmlDoc, pNode1, subsubrootName, "");
+            root.AppendChild(pNode1);
             XmlNode pNode2 = xmlDoc.CreateNode(XmlNodeType.Element, subsubrootName, null);
             CreateNode(xmlDoc, pNode2, ElementName, "0");
 
-            root.AppendChild(pNode2);
+            pNode1.AppendChild(pNode2);
 
             try
             {
@@ -55,6 +56,7 @@ namespace HM_CXmlOperater
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
@@ -70,8 +72,8 @@ namespace HM_CXmlOperater
             string rootName, string subrootName, string subsubrootName, string ElementName, string Value)
         {
             XmlDocument xmlDoc = new XmlDocument();
-            string fileName = xmlFileName.Replace(@"\", "-");
-            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, "-", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string fileName = xmlFileName;
+            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, @"\\", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             string folderName = "";
             for (int i = 0; i < split.Length - 1; i++)
             {
@@ -80,7 +82,7 @@ namespace HM_CXmlOperater
                 else
                     folderName = folderName + split[i] + @"\";
             }
-            if (!Directory.Exists(folderName))
+            if (folderName != "" && !Directory.Exists(folderName))
                 Directory.CreateDirectory(folderName);
             if (!File.Exists(xmlFileName))
             {
@@ -145,8 +147,8 @@ namespace HM_CXmlOperater
             string rootName, string subrootName, string subsubrootName, string ElementName)
         {
             XmlDocument xmlDoc = new XmlDocument();
-            string fileName = xmlFileName.Replace(@"\", "-");
-            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, "-", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string fileName = xmlFileName;
+            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, @"\\", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             string folderName = "";
             for (int i = 0; i < split.Length - 1; i++)
             {
@@ -155,7 +157,7 @@ namespace HM_CXmlOperater
                 else
                     folderName = folderName + split[i] + @"\";
             }
-            if (!Directory.Exists(folderName))
+            if (folderName != "" && !Directory.Exists(folderName))
                 Directory.CreateDirectory(folderName);
             if (!File.Exists(xmlFileName))
             {
