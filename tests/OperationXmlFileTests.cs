@@ -58,11 +58,13 @@ namespace HM.Tests
         {
             string folder = TempFolder.Create();
 
-            Assert.Equal("", CXmlOperater.ReadItemFromXml(folder + "\\conf\\light.xml", "Root", "Light", "Ch1", "Level"));
-            Assert.Equal("0", Node(Path.Combine(folder, "conf", "light.xml"), "Root/Ch1/Level").InnerText);
+            Assert.Equal("0", CXmlOperater.ReadItemFromXml(folder + "\\conf\\light.xml", "Root", "Light", "Ch1", "Level"));
+            Assert.Equal("0", Node(Path.Combine(folder, "conf", "light.xml"), "Root/Light/Ch1/Level").InnerText);
 
             CXmlOperater.WriteItemToXml(folder + "\\conf2\\light.xml", "Root", "Light", "Ch1", "Level", "200");
             Assert.Equal("200", CXmlOperater.ReadItemFromXml(folder + "\\conf2\\light.xml", "Root", "Light", "Ch1", "Level"));
+            Assert.Null(Node(Path.Combine(folder, "conf2", "light.xml"), "Root/Ch1"));
+            Assert.Equal("", CXmlOperater.ReadItemFromXml(folder + "\\conf2\\light.xml", "Root", "Light", "Ch2", "Level"));
         }
 
         [Fact]
@@ -86,6 +88,10 @@ namespace HM.Tests
             Assert.Equal(new[] { "10", "5" }, texts);
             CXmlOperater.ReadArrayFromXml(Node(file, "RootNode"), "Motion", "Axis", names, out values, out texts);
             Assert.Equal(new[] { "2", "servo" }, values);
+
+            CXmlOperater.WriteArrayToXml(file, "RootNode", "Motion", "Group", "Axis", names, new[] { "4", "servo" }, new string[0], new string[0]);
+            CXmlOperater.ReadArrayFromXml(file, "RootNode", "Motion", "Group", "Axis", names, out values, out texts);
+            Assert.Equal(new[] { "4", "servo" }, values);
         }
 
         [Fact]
@@ -103,6 +109,7 @@ namespace HM.Tests
             Assert.Equal("2", CXmlOperater.ReadAttributFromXml(file, "RootNode", "Motion", "Axis", "id"));
             Assert.Equal("3", CXmlOperater.ReadAttributFromXml(file, "RootNode", "Motion", "Group", "Axis", "id"));
             Assert.Equal("", CXmlOperater.ReadAttributFromXml(file, "RootNode", "Motion", "Missing", "id"));
+            Assert.Equal("", CXmlOperater.ReadAttributFromXml(file, "RootNode", "Motion", "Axis", "kind"));
             XmlNode root = Node(file, "RootNode");
             Assert.Equal("1", CXmlOperater.ReadAttributFromXml(root, "Camera", "id"));
             Assert.Equal("2", CXmlOperater.ReadAttributFromXml(root, "Motion", "Axis", "id"));
@@ -138,17 +145,17 @@ namespace HM.Tests
         }
 
         [Fact]
-        public void ZTWriteItemToXml_ReplacesTheFileWithACommentAndTheItem()
+        public void ZTWriteItemToXml_AddsACommentAndTheItemAndKeepsTheFile()
         {
             string file = NewBaseFile();
+            CXmlOperater.WriteItemToXml(file, "RootNode", "Motion", "Speed", "80");
 
             CXmlOperater.ZTWriteItemToXml(file, "Speed", "Axis", "120");
 
-            XmlDocument doc = new XmlDocument();
-            doc.Load(file);
-            Assert.Equal("Speed", doc.ChildNodes[1].Value);
-            Assert.Equal("Axis120", doc.SelectSingleNode("Axis/Speed").InnerText);
-            Assert.Null(doc.SelectSingleNode("RootNode"));
+            XmlNode root = Node(file, "RootNode");
+            Assert.Equal("Speed", root.SelectSingleNode("comment()").Value);
+            Assert.Equal("Axis120", root.SelectSingleNode("Axis/Speed").InnerText);
+            Assert.Equal("80", root.SelectSingleNode("Motion/Speed").InnerText);
         }
     }
 }

@@ -41,6 +41,7 @@ namespace DrariRia
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
 
         }
@@ -58,11 +59,11 @@ namespace DrariRia
             XmlNode root = xmldoc.CreateElement(rootName);
             xmldoc.AppendChild(root);
             XmlNode nodesubroot = xmldoc.CreateNode(XmlNodeType.Element, subrootName, null);
-            CreateNode(xmldoc, nodesubroot, subsubrootName, "");
+            root.AppendChild(nodesubroot);
 
             XmlNode nodesubsubroot = xmldoc.CreateNode(XmlNodeType.Element, subsubrootName, null);
             CreateNode(xmldoc, nodesubsubroot, ElementName, "0");
-            root.AppendChild(nodesubsubroot);
+            nodesubroot.AppendChild(nodesubsubroot);
 
             try
             {
@@ -71,6 +72,7 @@ namespace DrariRia
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
 
@@ -471,10 +473,10 @@ namespace DrariRia
 
             //在指定节点添加
             XmlNode subrootNode = rootNode.SelectSingleNode(subrootName);
-            XmlElement subsubrootElement = xmlDoc.CreateElement(subsubrootName);
+            XmlElement subsubrootElement = (XmlElement)subrootNode.SelectSingleNode(subsubrootName) ?? xmlDoc.CreateElement(subsubrootName);
             //child
 
-            XmlElement child = xmlDoc.CreateElement(ChildElementName);
+            XmlElement child = (XmlElement)subsubrootElement.SelectSingleNode(ChildElementName) ?? xmlDoc.CreateElement(ChildElementName);
 
             if (ChildAttributeName.Length != 0 && ChildAttributeName.Length == ChildAttributeValue.Length)
             {
@@ -670,7 +672,7 @@ namespace DrariRia
             if (subrootNode != null)
             {
                 XmlNode subsubrootNode = subrootNode.SelectSingleNode(subsubrootName);
-                XmlElement rootItem = (XmlElement)subsubrootNode.SelectSingleNode(ElementName);//准备读取的元素
+                XmlElement rootItem = subsubrootNode == null ? null : (XmlElement)subsubrootNode.SelectSingleNode(ElementName);//准备读取的元素
                 if (rootItem != null)
                     return rootItem.InnerText;
 
@@ -749,7 +751,7 @@ namespace DrariRia
             xmlDoc.Load(xmlFileName);
             XmlNode rootNode = xmlDoc.SelectSingleNode(rootName);
             XmlElement child = (XmlElement)rootNode.SelectSingleNode(ChildElementName);
-            foreach (XmlElement xe in child)
+            foreach (XmlElement xe in child.SelectNodes("*"))
             {
                 if (xe.GetAttribute(ChildAttributeName) == ChildAttributeValue)
                 {
@@ -757,7 +759,7 @@ namespace DrariRia
                     return xe;
                 }
             }
-            throw new Exception(string.Format("读取{0}文件异常，在{1}中无{2}={3}", xmlFileName, child.ChildNodes[0].Name, ChildAttributeName, ChildAttributeValue));
+            throw new Exception(string.Format("读取{0}文件异常，在{1}中无{2}={3}", xmlFileName, child.FirstChild?.Name, ChildAttributeName, ChildAttributeValue));
         }
 
 
@@ -995,7 +997,7 @@ namespace DrariRia
 
             XmlElement rootItem = (XmlElement)subrootNode.SelectSingleNode(ElementName);//准备读取的元素
             if (rootItem != null)
-                return rootItem.Attributes[Attribute].Value;
+                return rootItem.GetAttribute(Attribute);
 
             else return "";
         }
@@ -1025,9 +1027,9 @@ namespace DrariRia
             if (subrootNode != null)
             {
                 XmlNode subsubrootNode = subrootNode.SelectSingleNode(subsubrootName);
-                XmlElement rootItem = (XmlElement)subsubrootNode.SelectSingleNode(ElementName);//准备读取的元素
+                XmlElement rootItem = subsubrootNode == null ? null : (XmlElement)subsubrootNode.SelectSingleNode(ElementName);//准备读取的元素
                 if (rootItem != null)
-                    return rootItem.Attributes[Attribute].Value;
+                    return rootItem.GetAttribute(Attribute);
 
                 else return "";
             }
@@ -1047,7 +1049,7 @@ namespace DrariRia
 
             XmlElement rootItem = (XmlElement)root.SelectSingleNode(ElementName);//准备读取的元素
             if (rootItem != null)
-                return rootItem.Attributes[Attribute].Value;
+                return rootItem.GetAttribute(Attribute);
 
             else return "";
         }
@@ -1064,7 +1066,7 @@ namespace DrariRia
             XmlNode subroot = root.SelectSingleNode(subrootName);
             XmlElement rootItem = (XmlElement)subroot.SelectSingleNode(ElementName);//准备读取的元素
             if (rootItem != null)
-                return rootItem.Attributes[Attribute].Value;
+                return rootItem.GetAttribute(Attribute);
 
             else return "";
         }
@@ -1085,7 +1087,7 @@ namespace DrariRia
             XmlNode subsubroot = subroot.SelectSingleNode(subsubrootName);
             XmlElement rootItem = (XmlElement)subsubroot.SelectSingleNode(ElementName);//准备读取的元素
             if (rootItem != null)
-                return rootItem.Attributes[Attribute].Value;
+                return rootItem.GetAttribute(Attribute);
 
             else return "";
         }
@@ -1100,8 +1102,8 @@ namespace DrariRia
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(xmlFileName);
-            XDocument xmreq = new XDocument(new XComment(mrootName), new XElement(MElementName));
-            xmreq.Element(MElementName).Add(new XElement(mrootName, MElementName, Value));
+            XDocument xmreq = XDocument.Parse(xmlDoc.OuterXml);
+            xmreq.Root.Add(new XComment(mrootName), new XElement(MElementName, new XElement(mrootName, MElementName, Value)));
             xmreq.Save(xmlFileName);
         }
 
