@@ -8,8 +8,9 @@ using Xunit;
 
 namespace HM.Tests
 {
-    // ModbusRtn_Panasonic against the PLC stand-in on a pseudo-terminal. The port name comes from the
-    // setting PANASONIC_PLC_PORT; the test command preloads ptymodem.so so that Mono can open the line.
+    // ModbusRtn_Panasonic against the PLC stand-in on a pseudo-terminal, which answers in the time the
+    // frames take at 9600 baud. The port name comes from the setting PANASONIC_PLC_PORT; the test
+    // command preloads ptymodem.so so that Mono can open the line.
     public class ModbusRtnPanasonicTests : IDisposable
     {
         private readonly string port = Environment.GetEnvironmentVariable("PANASONIC_PLC_PORT");
@@ -36,6 +37,7 @@ namespace HM.Tests
             Assert.True(modbus.Wuint16(100, 1, 0x1311));
             Assert.True(modbus.Wuint16(101, 1, 65535));
             Assert.Equal(new ushort[] { 0x1311, 65535 }, modbus.Ruint16(100, 1, 2));
+            Assert.Equal(new ushort[] { 0x1311, 65535 }.Concat(new ushort[28]), modbus.Ruint16(100, 1, 30));
             Assert.True(modbus.Wint16(300, 1, -12345));
             Assert.Equal(new short[] { -12345 }, modbus.Rint16(300, 1, 1));
 
@@ -67,6 +69,28 @@ namespace HM.Tests
             Assert.Equal(new[] { 0, 2, 7 }, Enumerable.Range(0, 16).Where(i => bits[i]));
             Assert.True(modbus.Rbite(300, 1, 1)[0]);
             modbus.Close();
+        }
+
+        [Fact]
+        public void TwoPorts_TalkToTheirOwnPlc()
+        {
+            ModbusPlc second = new ModbusPlc(port + "1");
+            try
+            {
+                ModbusRtn_Panasonic first = new ModbusRtn_Panasonic(port, "9600", "One", "None", "8");
+                ModbusRtn_Panasonic other = new ModbusRtn_Panasonic(port + "1", "9600", "One", "None", "8");
+
+                Assert.True(first.Wuint16(100, 1, 7));
+                Assert.True(other.Wuint16(100, 1, 9));
+                Assert.Equal(new ushort[] { 7 }, first.Ruint16(100, 1, 1));
+                Assert.Equal(new ushort[] { 9 }, other.Ruint16(100, 1, 1));
+                first.Close();
+                other.Close();
+            }
+            finally
+            {
+                second.Stop();
+            }
         }
 
         [Fact]

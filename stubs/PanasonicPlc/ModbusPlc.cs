@@ -1,8 +1,8 @@
 // Stand-in for the Panasonic PLC that ModbusRtn_Panasonic talks to over a serial port; no PLC is driven.
 // It opens a pseudo-terminal, links its line under the port name it is given and under that name in
 // capitals (as ModbusRtn_Panasonic opens it), and answers Modbus RTU frames from an in-memory table
-// of coils and 16-bit registers: functions 01, 03, 05 (in the 7-byte form Wbite sends, answered with
-// those 7 bytes and one byte more, the form Wbite reads), 06 and 16, each checked by its CRC.
+// of coils and 16-bit registers: functions 01, 03, 05, 06 and 16, each checked by its CRC. Each answer
+// comes after the time that the request and the answer take on a line at the speed the port is set to.
 // Linking under /dev needs root. Run by hand: mono PanasonicPlc.exe /dev/ttyUSB7
 using System;
 using System.Collections.Generic;
@@ -46,6 +46,8 @@ namespace PanasonicPlc
         private static extern void cfmakeraw(byte[] termios);
         [DllImport("libc")]
         private static extern int tcsetattr(int fd, int when, byte[] termios);
+        [DllImport("libc")]
+        private static extern uint cfgetospeed(byte[] termios);
         [DllImport("libc", SetLastError = true)]
         private static extern int symlink(string target, string link);
         [DllImport("libc")]
@@ -76,7 +78,7 @@ namespace PanasonicPlc
             }
             // Each function once, so that the first request is answered as fast as the others.
             byte[] unused;
-            foreach (byte[] frame in new[] { WithCrc(1, 0x01, 0, 0, 0, 1), WithCrc(1, 0x03, 0, 0, 0, 1), WithCrc(1, 0x05, 0, 0, 0),
+            foreach (byte[] frame in new[] { WithCrc(1, 0x01, 0, 0, 0, 1), WithCrc(1, 0x03, 0, 0, 0, 1), WithCrc(1, 0x05, 0, 0, 0, 0),
                 WithCrc(1, 0x06, 0, 0, 0, 0), WithCrc(1, 0x10, 0, 0, 0, 1, 2, 0, 0) })
                 TakeFrame(frame.ToList(), out unused);
             answering = new Thread(Answer) { IsBackground = true };
@@ -108,13 +110,34 @@ namespace PanasonicPlc
                 }
                 pending.AddRange(chunk.Take(count));
                 byte[] reply;
+                int before = pending.Count;
                 while (running && TakeFrame(pending, out reply))
                 {
                     if (reply != null)
+                    {
+                        Thread.Sleep(LineTime(before - pending.Count + reply.Length));
                         write(master, reply, (IntPtr)reply.Length);
+                    }
+                    before = pending.Count;
                 }
             }
         }
+
+        // Milliseconds that so many bytes (10 bits each) take at the speed the line is set to.
+        private int LineTime(int bytes)
+        {
+            byte[] termios = new byte[256];
+            tcgetattr(slave, termios);
+            int baudRate;
+            if (!BaudRates.TryGetValue(cfgetospeed(termios), out baudRate))
+                return 0;
+            return bytes * 10 * 1000 / baudRate;
+        }
+
+        private static readonly Dictionary<uint, int> BaudRates = new Dictionary<uint, int>
+        {
+            { 9, 1200 }, { 11, 2400 }, { 12, 4800 }, { 13, 9600 }, { 14, 19200 }, { 15, 38400 }, { 4097, 57600 }, { 4098, 115200 }
+        };
 
         private static byte[] Crc(IList<byte> bytes, int length)
         {
@@ -141,8 +164,7 @@ namespace PanasonicPlc
                 return false;
             int function = pending[1];
             int length = function == 0x10 ? (pending.Count >= 7 ? 9 + pending[6] : int.MaxValue)
-                : function == 0x05 ? 7
-                : function == 0x01 || function == 0x03 || function == 0x06 ? 8
+                : function == 0x01 || function == 0x03 || function == 0x05 || function == 0x06 ? 8
                 : -1;
             if (length < 0)
             {
@@ -175,8 +197,8 @@ namespace PanasonicPlc
                         .Concat(Enumerable.Range(address, quantity).SelectMany(r => new[] { (byte)(registers[r & 0xFFFF] >> 8), (byte)registers[r & 0xFFFF] })).ToArray());
                     break;
                 case 0x05:
-                    coils[address] = frame[4] != 0;
-                    reply = frame.Concat(new byte[1]).ToArray();
+                    coils[address] = frame[4] == 0xFF;
+                    reply = frame;
                     break;
                 case 0x06:
                     registers[address] = (ushort)quantity;

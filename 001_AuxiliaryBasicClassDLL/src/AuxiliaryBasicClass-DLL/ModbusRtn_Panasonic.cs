@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO.Ports;
@@ -8,7 +9,25 @@ namespace DrariRia
 {
     public class ModbusRtn_Panasonic
     {
-        private static readonly SerialPort Serialport1 = new SerialPort();//对象串口
+        private static readonly Dictionary<string, SerialPort> Serialports = new Dictionary<string, SerialPort>();//各串口号的串口对象
+
+        /// <summary>
+        /// 对象串口，同一串口号的对象共用
+        /// </summary>
+        private SerialPort Serialport1
+        {
+            get
+            {
+                lock (Serialports)
+                {
+                    if (!Serialports.ContainsKey(Portname))
+                    {
+                        Serialports.Add(Portname, new SerialPort());
+                    }
+                    return Serialports[Portname];
+                }
+            }
+        }
 
         /// <summary>
         /// 信息通讯
@@ -198,6 +217,7 @@ namespace DrariRia
         /// </summary>
         public void Close()
         {
+            Serialport1.DataReceived -= Serportrece;
             Serialport?.Close();
         }
 
@@ -266,6 +286,19 @@ namespace DrariRia
             }
             return BitConverter.GetBytes(rtn);
         }
+
+        /// <summary>
+        /// 等待应答收齐，最多1秒
+        /// </summary>
+        /// <param name="length">应答字节数</param>
+        private void WaitReply(int length)
+        {
+            SerialPort port = Serialport;
+            for (int i = 0; i < 100 && port.BytesToRead < length; i++)
+            {
+                Thread.Sleep(10);
+            }
+        }
         /// <summary>
         /// 读取2字节16位无符号整型
         /// </summary>
@@ -295,6 +328,7 @@ namespace DrariRia
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(5 + _len * 2);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -355,6 +389,7 @@ namespace DrariRia
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(5 + _len * 2);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -414,6 +449,7 @@ namespace DrariRia
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(5 + _length1 * 2);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -476,6 +512,7 @@ namespace DrariRia
                     Serialport.DiscardInBuffer();
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(5 + _length1 * 2);//等待应答
                     int count = Serialport.BytesToRead;
 
                     byte[] values = new byte[count];//创建读取的对象
@@ -537,6 +574,7 @@ namespace DrariRia
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(5 + _length1 * 2);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -598,6 +636,7 @@ namespace DrariRia
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(5 + (_length1 + 7) / 8);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -666,27 +705,29 @@ namespace DrariRia
                     }
                     if (_bool)
                     {
-                        _value = 0x01;
+                        _value = 0xFF;
                     }
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x05;//功能码
                     Instruction[2] = addr_h;//地址高位
                     Instruction[3] = addr_l;//地址低位
-                    Instruction[4] = _value;//开关
-                    Instruction[5] = Crcchecking(Instruction, 0, 5)[0];//校验CRC16
-                    Instruction[6] = Crcchecking(Instruction, 0, 5)[1];//校验CRC16
-                    Serialport.Write(Instruction, 0, 7);
+                    Instruction[4] = _value;//开关:FF00为开,0000为关
+                    Instruction[5] = 0x00;//开关低位
+                    Instruction[6] = Crcchecking(Instruction, 0, 6)[0];//校验CRC16
+                    Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
+                    Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(8);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
                     {
                         Serialport.Read(values, 0, count);
 
-                        byte crc = values[count - 3];
+                        byte crc = values[count - 1];
                         byte crc2 = values[count - 2];
-                        byte[] crc3 = Crcchecking(values, 0, (uint)(count - 3));
-                        if (crc == crc3[0] && crc2 == crc3[1])
+                        byte[] crc3 = Crcchecking(values, 0, (uint)(count - 2));
+                        if (crc == crc3[1] && crc2 == crc3[0])
                         {
                             byte cnt = values[2];
                             byte station = values[1];//站号
@@ -751,6 +792,7 @@ namespace DrariRia
                         Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                         Serialport.Write(Instruction, 0, 8);
                         Thread.Sleep(30);//时间优化
+                        WaitReply(8);//等待应答
 
 
                         int count = Serialport.BytesToRead;
@@ -769,14 +811,15 @@ namespace DrariRia
                                     issuccess = true;
                                 }
                             }
-
-                            issuccess = true;
                         }
 
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                OutInfoEvent(e.ToString());
+            }
             return issuccess;
         }
         /// <summary>
@@ -821,6 +864,7 @@ namespace DrariRia
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(10);//时间优化
+                    WaitReply(8);//等待应答
 
                     int count = Serialport.BytesToRead;
 
@@ -841,7 +885,10 @@ namespace DrariRia
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                OutInfoEvent(e.ToString());
+            }
             return issuccess;
         }
         /// <summary>
@@ -891,6 +938,7 @@ namespace DrariRia
                     Instruction[12] = Crcchecking(Instruction, 0, 11)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 13);
                     Thread.Sleep(10);//时间优化
+                    WaitReply(8);//等待应答
 
                     int count = Serialport.BytesToRead;
                     Serialport.Read(buffer, 0, count);
@@ -910,7 +958,10 @@ namespace DrariRia
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                OutInfoEvent(e.ToString());
+            }
             return issuccess;
         }
         /// <summary>
@@ -959,6 +1010,7 @@ namespace DrariRia
                     Instruction[12] = Crcchecking(Instruction, 0, 11)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 13);
                     Thread.Sleep(10);//时间优化
+                    WaitReply(8);//等待应答
 
                     int count = Serialport.BytesToRead;
                     Serialport.Read(buffer, 0, count);
@@ -978,7 +1030,10 @@ namespace DrariRia
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                OutInfoEvent(e.ToString());
+            }
             return issuccess;
         }
 
@@ -1028,6 +1083,7 @@ namespace DrariRia
                     Instruction[12] = Crcchecking(Instruction, 0, 11)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 13);
                     Thread.Sleep(30);//时间优化
+                    WaitReply(8);//等待应答
                     int count = Serialport.BytesToRead;
                     Serialport.Read(buffer, 0, count);
                     if (count > 5)
