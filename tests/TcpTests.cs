@@ -106,6 +106,31 @@ namespace HM.Tests
         }
 
         [Fact]
+        public void TwoClientsFromOneAddress_TheNewerStaysAddressableWhenTheOlderCloses()
+        {
+            int port = FreePort();
+            Tcp_Server server = OpenServer(port);
+            Tcp_Client older = ConnectClient(port);
+            Tcp_Client newer = ConnectClient(port);
+
+            Settle();
+            older.CloseTcpConnect();
+            Expect(serverEvents, "connect 127.0.0.1 False");
+            Assert.True(server.dictSocket.ContainsKey("127.0.0.1"));
+            while (clientEvents.TryTake(out string stale, 200)) { }
+            Assert.True(server.SendServerMsg("127.0.0.1", "NEXT"));
+            Expect(clientEvents, "receive NEXT");
+            newer.SendMsg("T5,OK");
+            Expect(serverEvents, "receive 127.0.0.1 T5,OK");
+            Assert.False(server.SendServerMsg("127.0.0.2", "NEXT"));
+
+            Settle();
+            newer.CloseTcpConnect();
+            Expect(serverEvents, "connect 127.0.0.1 False");
+            server.CloseTcpListen();
+        }
+
+        [Fact]
         public void ClientWhereNobodyListens_GetsFalse()
         {
             Tcp_Client client = NewClient(FreePort());

@@ -55,6 +55,7 @@ namespace DrariRia
             }
             catch
             {
+                tcpClient.Close();
                 TcpConnectEvent?.Invoke(false);
                 return false;
             }
@@ -109,6 +110,8 @@ namespace DrariRia
 
         public void SendMsg(byte[] msg)
         {
+            if (tcpClient == null)//连接不存在，直接跳出
+                return;
             tcpClient.Send(msg);//发送数据
         }
     }

@@ -50,7 +50,6 @@ namespace DrariRia
 
             try
             {
-                TcpConnectEvent?.Invoke("", true);
                 socketWatch = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
                 IPAddress ip = IPAddress.Parse(_serverIp);
@@ -64,6 +63,7 @@ namespace DrariRia
                     IsBackground = true
                 };
                 threadWatch.Start();
+                TcpConnectEvent?.Invoke("", true);
                 return true;
             }
             catch (Exception e)
@@ -79,20 +79,23 @@ namespace DrariRia
             {
                 Socket sokConnection = socketWatch.Accept();
                 string remoteIp = sokConnection.RemoteEndPoint.ToString().Split(':')[0];
-                if (!dictSocket.ContainsKey(remoteIp))
-                    dictSocket.Add(remoteIp, sokConnection);
-                else
-                    dictSocket[remoteIp] = sokConnection;
-                
-                Thread thradClient = new Thread(ReceiveMsg)
+                lock (dictSocket)
                 {
-                    IsBackground = true
-                };
-                thradClient.Start(sokConnection);
-                if (!dictThread.ContainsKey(remoteIp))
-                    dictThread.Add(remoteIp, thradClient);
-                else
-                    dictThread[remoteIp] = thradClient;
+                    if (!dictSocket.ContainsKey(remoteIp))
+                        dictSocket.Add(remoteIp, sokConnection);
+                    else
+                        dictSocket[remoteIp] = sokConnection;
+
+                    Thread thradClient = new Thread(ReceiveMsg)
+                    {
+                        IsBackground = true
+                    };
+                    thradClient.Start(sokConnection);
+                    if (!dictThread.ContainsKey(remoteIp))
+                        dictThread.Add(remoteIp, thradClient);
+                    else
+                        dictThread[remoteIp] = thradClient;
+                }
 
 
                 TcpConnectEvent?.Invoke(remoteIp, true);
@@ -118,24 +121,37 @@ namespace DrariRia
                         TcpReceiveEvent?.Invoke(remoteIp, contain);
                     }
                     else
-                        dictThread[remoteIp].Abort();
+                        Thread.CurrentThread.Abort();
                 }
             }
             catch (Exception)
             {
-                if (dictSocket.ContainsKey(remoteIp))
+                //线程被Abort时，lock结束处的finally会提前结束catch，故用Monitor.Enter/Exit
+                Monitor.Enter(dictSocket);
+                if (dictSocket.ContainsKey(remoteIp) && dictSocket[remoteIp] == sokConnection)
                     dictSocket.Remove(remoteIp);
-                if (dictThread.ContainsKey(remoteIp))
+                if (dictThread.ContainsKey(remoteIp) && dictThread[remoteIp] == Thread.CurrentThread)
                     dictThread.Remove(remoteIp);
+                Monitor.Exit(dictSocket);
+                sokConnection.Close();
                 TcpConnectEvent?.Invoke(remoteIp, false);
             }
         }
         public void CloseTcpConnect(string ip)
         {
-            if (dictSocket.ContainsKey(ip))
+            Socket sokConnection = null;
+            Thread thradClient = null;
+            lock (dictSocket)
             {
-                Socket sokConnection = dictSocket[ip];
-                dictThread[ip].Abort();
+                if (dictSocket.ContainsKey(ip))
+                {
+                    sokConnection = dictSocket[ip];
+                    thradClient = dictThread[ip];
+                }
+            }
+            if (sokConnection != null)
+            {
+                thradClient.Abort();
                 sokConnection.Close();
             }
         }
@@ -149,8 +165,13 @@ namespace DrariRia
             try
             {
                 byte[] sendData = System.Text.Encoding.ASCII.GetBytes(SendData);
-                if (dictSocket.ContainsKey(IP))
-                    dictSocket[IP].Send(sendData);
+                Socket sokConnection;
+                lock (dictSocket)
+                {
+                    if (!dictSocket.TryGetValue(IP, out sokConnection))
+                        return false;
+                }
+                sokConnection.Send(sendData);
                 return true;
             }
             catch
@@ -162,8 +183,13 @@ namespace DrariRia
         {
             try
             {
-                if (dictSocket.ContainsKey(IP))
-                    dictSocket[IP].Send(SendData);
+                Socket sokConnection;
+                lock (dictSocket)
+                {
+                    if (!dictSocket.TryGetValue(IP, out sokConnection))
+                        return false;
+                }
+                sokConnection.Send(SendData);
                 return true;
             }
             catch
