@@ -298,6 +298,7 @@ namespace DrariRia
                 HObject hObject;
                 HOperatorSet.DumpWindowImage(out hObject, windowHandle);
                 HOperatorSet.WriteImage(hObject, "png", 0, fileName);
+                hObject.Dispose();
                 return 1;
             }
             catch { return 0; }
@@ -767,6 +768,7 @@ namespace DrariRia
         }
         public int CreateOcrClassMlp(HObject character, HObject image, HTuple classVal, HTuple hv_OMCfileNames, HTuple hv_TrainingfileNames)
         {
+            HTuple hv_OCRHandle = new HTuple();
             try
             {
                 if (character == null || image == null) return 0;
@@ -776,14 +778,19 @@ namespace DrariRia
                 HOperatorSet.ReadOcrTrainfNames(hv_TrainingfileNames, out HTuple hv_NumClasses, out HTuple hv_CharacterNames);
                 //创建属性的OCR模型
                 HOperatorSet.CreateOcrClassMlp(8, 10, "constant", "default", hv_NumClasses,
-                   10, "none", 10, 42, out HTuple hv_OCRHandle);
+                   10, "none", 10, 42, out hv_OCRHandle);
                 //创建训练样本属性
                 HOperatorSet.TrainfOcrClassMlp(hv_OCRHandle, hv_TrainingfileNames, 200, 1, 0.01, out hv_CharacterNames, out HTuple hv_Error);
                 HOperatorSet.WriteOcrClassMlp(hv_OCRHandle, hv_OMCfileNames);
                 HOperatorSet.ClearOcrClassMlp(hv_OCRHandle);//清除训练模型
                 return 1;
             }
-            catch { return 0; }
+            catch
+            {
+                if (hv_OCRHandle.Length > 0)
+                    HOperatorSet.ClearOcrClassMlp(hv_OCRHandle);//清除训练模型
+                return 0;
+            }
         }
         /// 识别OCR
         public int DoOcrSingleClassMlp(HObject character, HObject image, HTuple OCRHandle, HTuple num, out HTuple classVal, out HTuple confidence)

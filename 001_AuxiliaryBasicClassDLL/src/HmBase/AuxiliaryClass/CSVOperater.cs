@@ -22,11 +22,13 @@ namespace DrariRia
         {
             if (fileName.Length > 0)
             {
-                FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
-                StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
-                sw.WriteLine(DataHeard);
-                sw.Close();
-                fs.Close();
+                using (FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))
+                using (StreamWriter sw = new StreamWriter(fs, Encoding.UTF8))
+                {
+                    sw.WriteLine(DataHeard);
+                    sw.Close();
+                    fs.Close();
+                }
             }
         }
         /// <summary>
@@ -36,9 +38,11 @@ namespace DrariRia
         /// <param name="DataStr">写入数据</param>
         public void WriteCSV(string fileName, string DataStr)
         {
-            StreamWriter sw = File.AppendText(fileName);
-            sw.WriteLine(DataStr);
-            sw.Close();
+            using (StreamWriter sw = File.AppendText(fileName))
+            {
+                sw.WriteLine(DataStr);
+                sw.Close();
+            }
         }
     }
 }
