@@ -14,10 +14,20 @@ namespace HM.Tests
         public readonly BlockingCollection<string> Images = new BlockingCollection<string>();
         public readonly BlockingCollection<string> Messages = new BlockingCollection<string>();
 
+        // Width x height x channels; GetImagePointer3 takes only a three-channel image.
         public void OnImage(object sender, ImageEventArgs e)
         {
             HOperatorSet.GetImageSize(e.image, out HTuple width, out HTuple height);
-            Images.Add((int)width + "x" + (int)height);
+            int channels = 3;
+            try
+            {
+                HOperatorSet.GetImagePointer3(e.image, out HTuple red, out HTuple green, out HTuple blue, out HTuple type, out width, out height);
+            }
+            catch (HOperatorException)
+            {
+                channels = 1;
+            }
+            Images.Add((int)width + "x" + (int)height + "x" + channels);
         }
 
         public void OnMessage(object sender, CameraMessageEventArgs e)
@@ -55,6 +65,13 @@ namespace HM.Tests
             foreach (CameraClass camera in sdk.CameraList.Values)
                 camera.Close();
 
+            Environment.SetEnvironmentVariable("DAHUA_CAMERAS", "name=C1;name=C2;name=C3;name=C4;name=C5;name=C6");
+            sdk = new HM_DahuaSDK();
+            Assert.Equal(1, sdk.HM_DahuaSDKInit());
+            Assert.Equal(6, sdk.CameraList.Values.Distinct().Count(camera => camera.CamOp));
+            foreach (CameraClass camera in sdk.CameraList.Values)
+                camera.Close();
+
             Environment.SetEnvironmentVariable("DAHUA_CAMERAS", "name=Broken,fail;name=Top;name=Side");
             sdk = new HM_DahuaSDK();
             Assert.Equal(1, sdk.HM_DahuaSDKInit());
@@ -85,18 +102,18 @@ namespace HM.Tests
             Assert.Equal("Info: Side-相机连接成功!", events.Messages.Take());
 
             top.SoftwareTrigger();
-            Assert.Equal("64x48", events.NextImage());
+            Assert.Equal("64x48x1", events.NextImage());
             side.SoftwareTrigger();
-            Assert.Equal("32x24", events.NextImage());
+            Assert.Equal("32x24x3", events.NextImage());
             Assert.False(ThridLibray.Enumerator.FireLine1Pulse("Top"));
 
             top.LineTriggerSet();
             Assert.True(ThridLibray.Enumerator.FireLine1Pulse("Top"));
-            Assert.Equal("64x48", events.NextImage());
+            Assert.Equal("64x48x1", events.NextImage());
 
             top.OpenConsecutive();
-            Assert.Equal("64x48", events.NextImage());
-            Assert.Equal("64x48", events.NextImage());
+            Assert.Equal("64x48x1", events.NextImage());
+            Assert.Equal("64x48x1", events.NextImage());
             top.CloseConsecutive();
             events.NoMoreImages();
 
@@ -148,6 +165,13 @@ namespace HM.Tests
             Assert.Equal(new[] { "Line1", "Line2" }, HM_HIVKVisionSDK.HivkVisionSDK.CameraList.Keys);
             foreach (HIVKVisionSDK camera in HM_HIVKVisionSDK.HivkVisionSDK.CameraList.Values)
                 camera.CameraClose();
+
+            Environment.SetEnvironmentVariable("MVS_CAMERAS", "name=C1;name=C2;name=C3;name=C4;name=C5;name=C6");
+            sdk = new HM_HIVKVisionSDK();
+            Assert.Equal(1, sdk.HM_HIVKVisionSDKInit());
+            Assert.Equal(new[] { "C1", "C2", "C3", "C4", "C5", "C6" }, sdk.CameraList.Keys);
+            foreach (HIVKVisionSDK camera in sdk.CameraList.Values)
+                Assert.Equal(1, camera.CameraClose());
         }
 
         [Fact]
@@ -179,18 +203,18 @@ namespace HM.Tests
             Assert.Equal("Info: Line1-Device connect OK!", events.Messages.Take());
 
             mono.TriggerSoftware();
-            Assert.Equal("64x48", events.NextImage());
+            Assert.Equal("64x48x3", events.NextImage());
             color.TriggerSoftware();
-            Assert.Equal("32x24", events.NextImage());
+            Assert.Equal("32x24x3", events.NextImage());
 
             mono.ExternalTrigger();
             Assert.True(MvCamCtrl.NET.MyCamera.FireLinePulse("Line1", 3));
-            Assert.Equal("64x48", events.NextImage());
+            Assert.Equal("64x48x3", events.NextImage());
             Assert.False(MvCamCtrl.NET.MyCamera.FireLinePulse("Line1", 1));
 
             mono.StartGrabbing_NET();
-            Assert.Equal("64x48", events.NextImage());
-            Assert.Equal("64x48", events.NextImage());
+            Assert.Equal("64x48x3", events.NextImage());
+            Assert.Equal("64x48x3", events.NextImage());
             mono.StopGrabbing_NET();
             events.NoMoreImages();
 
@@ -216,6 +240,11 @@ namespace HM.Tests
             mono.TriggerSoftware();
             Assert.Contains("Error: Line1-Trigger Software Fail!", events.Messages);
             events.NoMoreImages();
+
+            Assert.Equal(1, mono.CameraConnect("Line1"));
+            mono.TriggerSoftware();
+            Assert.Equal("64x48x3", events.NextImage());
+            Assert.Equal(1, mono.CameraClose());
         }
     }
 }

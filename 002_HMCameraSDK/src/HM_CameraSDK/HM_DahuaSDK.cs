@@ -39,6 +39,10 @@ namespace HM_CameraSDK
             {
                 CameraName.Add(dev.Name.ToString());
             }
+            while (cameralist.Count < CameraName.Count)
+            {
+                cameralist.Add(new CameraClass());
+            }
             if (CameraName.Count == 0)
             {
                 MessageBox.Show("DahuaSDK:未检测到相机");

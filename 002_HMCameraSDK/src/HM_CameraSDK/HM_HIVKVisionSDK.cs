@@ -36,6 +36,10 @@ namespace HM_CameraSDK
             cameralist.Add(c5);
             HIVKVisionSDK c6 = new HIVKVisionSDK();
             CameraName = c6.DeviceListAcq();
+            while (cameralist.Count < CameraName.Count)
+            {
+                cameralist.Add(new HIVKVisionSDK());
+            }
             if (CameraName.Count == 0)
             {
                 MessageBox.Show("HIVKVisionSDK未查找到设备");
@@ -209,6 +213,8 @@ namespace HM_CameraSDK
                         m_bGrabbing = false;
                         if (m_hReceiveThread != null)
                             m_hReceiveThread.Join();
+                        m_MyCamera.MV_CC_CloseDevice_NET();
+                        m_MyCamera.MV_CC_DestroyDevice_NET();
                         OutCameraMessageEvent(string.Format("Error: {0}-Start Grabbing Fail!", CameraName));
                         return 0;
                     }
@@ -241,7 +247,10 @@ namespace HM_CameraSDK
                 m_BufForDriver = IntPtr.Zero;
             }
             if (m_hReceiveThread != null)
+            {
                 m_hReceiveThread.Abort();
+                m_hReceiveThread = null;
+            }
             if (m_MyCamera == null)
                 return 1;
             // ch:关闭设备 | en:Close device
@@ -491,7 +500,7 @@ namespace HM_CameraSDK
                         OutCameraMessageEvent(string.Format("Info: {0}-Set LineMode OK!", CameraName));
                     break;
                 case (int)ParameterName.LineInverter://线路反转
-                    result = m_MyCamera.MV_CC_SetBoolValue_NET("LineInverter", value.ToString() == "true" ? true : false);
+                    result = m_MyCamera.MV_CC_SetBoolValue_NET("LineInverter", value.ToString().ToLower() == "true" ? true : false);
                     if (result != MyCamera.MV_OK)
                         OutCameraMessageEvent(string.Format("Error: {0}-Set LineInverter Fail!", CameraName));
                     else
@@ -688,11 +697,10 @@ namespace HM_CameraSDK
                     stDisplayInfo.enPixelType = stFrameOut.stFrameInfo.enPixelType;
                     //ch:显示一帧图像 | en:Display one frame image
                     m_MyCamera.MV_CC_DisplayOneFrame_NET(ref stDisplayInfo);
-                    m_MyCamera.MV_CC_FreeImageBuffer_NET(ref stFrameOut);
                     HImage image = new HImage();
                     if (stFrameOut.stFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_RGB8_Packed)
                     {
-                        image.GenImage1("byte", (int)stDisplayInfo.nWidth, (int)stDisplayInfo.nHeight, stDisplayInfo.pData);
+                        image.GenImageInterleaved(stDisplayInfo.pData, "rgb", (int)stDisplayInfo.nWidth, (int)stDisplayInfo.nHeight, 0, "byte", (int)stDisplayInfo.nWidth, (int)stDisplayInfo.nHeight, 0, 0, -1, 0);
                         OutCameraImageEvent(image);
                     }
                     else
@@ -721,6 +729,7 @@ namespace HM_CameraSDK
                         Timepoor=StopTime.Subtract(StartTime).TotalSeconds;
                         System.Runtime.InteropServices.Marshal.FreeHGlobal(conBuffer);
                     }
+                    m_MyCamera.MV_CC_FreeImageBuffer_NET(ref stFrameOut);
                 }
                 else
                 {

@@ -69,7 +69,7 @@ namespace HM_CameraSDK
             }
             catch (Exception ex)
             {
-                OutCameraMessageEvent(string.Format("Error: {0}-相机连接失败：" + ex.ToString(), CameraName));
+                OutCameraMessageEvent(string.Format("Error: {0}-相机连接失败：", CameraName) + ex.ToString());
                 return 0;
             }
         }
@@ -83,7 +83,7 @@ namespace HM_CameraSDK
                 if (Camera_dev == null)
                 {
                     OutCameraMessageEvent(string.Format("Error: {0}-Device is invalid!", CameraName));
-
+                    return;
                 }
                 OutCameraMessageEvent(string.Format("Info: {0}-相机关闭!", CameraName));
                 //注销相机回调函数
@@ -135,6 +135,7 @@ namespace HM_CameraSDK
             Camera_dev.ShutdownGrab();
             Camera_dev.Dispose();
             Camera_dev = null;
+            CamOp = false;
         }
         /// <summary>
         /// 图像采集回调函数 
@@ -160,7 +161,7 @@ namespace HM_CameraSDK
                 GC.Collect();
                 try
                 {
-                    if ((int)m_frame.PixelFmt != 35127316) //!=RGB8Packed
+                    if ((int)m_frame.PixelFmt == 35127316) //==RGB8Packed
                     {
                         Bitmap mybitmap1 = m_frame.ToBitmap(true);
                         Rectangle rect1 = new Rectangle(0, 0, mybitmap1.Width, mybitmap1.Height);
@@ -173,6 +174,9 @@ namespace HM_CameraSDK
                         hv_Image1.GenImage3(type11, width1, height1, pointer11, pointer12, pointer13);
                         OutCameraImageEvent(hv_Image1);//将单张图像传递出去
                         hv_Image1.Dispose();
+                        image1.Dispose();
+                        mybitmap1.UnlockBits(srcBmpData1);
+                        mybitmap1.Dispose();
                     }
                     else
                     {
@@ -183,11 +187,13 @@ namespace HM_CameraSDK
                         HOperatorSet.GenImage1(out image, "byte", mybitmap.Width, mybitmap.Height, srcBmpData.Scan0);
                         OutCameraImageEvent(image);//将单张图像传递出去
                         image.Dispose();
+                        mybitmap.UnlockBits(srcBmpData);
+                        mybitmap.Dispose();
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    OutCameraMessageEvent(string.Format("Error: {0}-图像转换失败：", CameraName) + ex.ToString());
                 }
             }
 
@@ -240,41 +246,42 @@ namespace HM_CameraSDK
         /// <returns></returns>
         public bool SetValue(int key, string value)
         {
+            bool result = true;
             switch (key)
             {
 
                 case 0:
-                    SetPrmValue("ExposureTimeAbs", value, "Float");
+                    result = SetPrmValue("ExposureTimeAbs", value, "Float");
                     break;
                 case 1:
-                    SetPrmValue("GainRaw", value, "Float");
+                    result = SetPrmValue("GainRaw", value, "Float");
                     break;
                 case 2:
-                    SetPrmValue("TriggerDelay", value, "Float");
+                    result = SetPrmValue("TriggerDelay", value, "Float");
                     break;
                 case 3:
-                    SetPrmValue("AcquisitionMode", value, "Enumeration");
+                    result = SetPrmValue("AcquisitionMode", value, "Enumeration");
                     break;
                 case 4:
-                    SetPrmValue("TriggerMode", value, "Enumeration");
+                    result = SetPrmValue("TriggerMode", value, "Enumeration");
                     break;
                 case 5:
-                    SetPrmValue("TriggerSource", value, "Enumeration");
+                    result = SetPrmValue("TriggerSource", value, "Enumeration");
                     break;
                 case 6:
-                    SetPrmValue("LineSelector", value, "Enumeration");
+                    result = SetPrmValue("LineSelector", value, "Enumeration");
                     break;
                 case 7:
-                    SetPrmValue("LineMode", value, "Enumeration");
+                    result = SetPrmValue("LineMode", value, "Enumeration");
 
                     break;
                 case 8:
-                    SetPrmValue("LineInverter", value, "Bool");
+                    result = SetPrmValue("LineInverter", value, "Bool");
                     break;
                 default:
                     break;
             }
-            return true;
+            return result;
         }
         public bool SetPrmValue(string key, string value, string type)
         {
