@@ -102,7 +102,7 @@ namespace HM.Tests
 
             Assert.Equal("True", sql.SqlSeverDelete("绑定数据01", "Id", "2"));
             Assert.Equal("False", sql.SqlSeverDelete("绑定数据01", "Id", "2"));
-            Assert.Equal("False", sql.SqlSeverClearTable("绑定数据01"));
+            Assert.Equal("True", sql.SqlSeverClearTable("绑定数据01"));
             sql.SqlSeverDataCount("绑定数据01", out count);
             Assert.Equal(0, count);
             Assert.Equal("-1", sql.SqlSeverDrow("绑定数据01"));
@@ -124,7 +124,7 @@ namespace HM.Tests
             Assert.Equal(" ", sql.SqlSeverTableQuery("T3", "Id", "2", out ids));
             Assert.Equal(new List<string> { "2" }, ids);
 
-            Assert.Equal("False", sql.SqlSeverTableINSERT());
+            Assert.Equal("True", sql.SqlSeverTableINSERT());
             Assert.Equal("Read Complete", sql.SqlSeverDataCount("T3", out int count));
             Assert.Equal(4, count);
             sql.SqlSeverQuery("T3", "Id", "3", new[] { "Name", "cod" }, out List<object> rows);

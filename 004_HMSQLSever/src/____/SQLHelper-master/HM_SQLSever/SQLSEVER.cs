@@ -36,11 +36,11 @@ namespace HM_SQLSever
             sb.InitialCatalog = SQLName;
             sb.ConnectTimeout = 1;
 
+            if (SqlSeverState() == "Open") { conn.Close(); }
             conn = new SqlConnection(sb.ToString());
 
             try
             {
-                if (SqlSeverState() == "Open") { conn.Close(); }
                 conn.Open();
                 return "Database connection successful";
             }
@@ -503,7 +503,7 @@ namespace HM_SQLSever
                         ";Extended Properties='Excel 8.0;HDR=Yes;IMEX=1;'";//Excel 8.0 针对Excel2000及以上版本 HDR=YES HDR行作为列名                                                                          
                     break;
                 case ".CSV":
-                    connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + sheetName +
+                    connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + fileInfo.DirectoryName +
                         ";Extended Properties='Text;FMT=Delimited;HDR=YES'";
                     i = 1;//csv
                     break;
@@ -625,8 +625,8 @@ namespace HM_SQLSever
                 cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 SqlDataReader sqlDataReader = cmd.ExecuteReader();
-                bool bState = bool.Parse(sqlDataReader.HasRows.ToString());
                 sqlDataReader.Close();
+                bool bState = sqlDataReader.RecordsAffected > 0;
                 return string.Format("{0}", bState);
             }
             catch (Exception ex) { return string.Format("Error:{0}", ex); }
@@ -649,8 +649,8 @@ namespace HM_SQLSever
                 cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 sqlDataReader = cmd.ExecuteReader();
-                bool bState=bool.Parse(sqlDataReader.HasRows.ToString());
                 sqlDataReader.Close();
+                bool bState = sqlDataReader.RecordsAffected > 0;
                 return string.Format("{0}", bState);
             }
             catch (Exception ex) 
