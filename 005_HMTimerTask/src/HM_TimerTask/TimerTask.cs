@@ -63,7 +63,7 @@ namespace HM_TimerTask
     public class TTimer
     {
         System.Timers.Timer TTime = new System.Timers.Timer();
-        ushort OutTimeMark = 0;
+        volatile ushort OutTimeMark = 0;
         public TTimer()
         {
             TTime.Elapsed += new ElapsedEventHandler(OnTimedEvent);
@@ -76,8 +76,11 @@ namespace HM_TimerTask
         }
         public void LAD_RestTimeCell()
         {
-            TTime.Enabled = false;
-            OutTimeMark = 0;
+            lock (TTime)
+            {
+                TTime.Enabled = false;
+                OutTimeMark = 0;
+            }
         }
 
         public ushort LAD_CheckTimeCell()
@@ -86,9 +89,13 @@ namespace HM_TimerTask
         }
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
-            OutTimeMark = 1;
-            TTime.Enabled = false;
-
+            lock (TTime)
+            {
+                if (!TTime.Enabled)//已复位
+                    return;
+                OutTimeMark = 1;
+                TTime.Enabled = false;
+            }
         }
     }
 }
