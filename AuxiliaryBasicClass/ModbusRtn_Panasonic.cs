@@ -54,9 +54,9 @@ namespace DrariRia
         private string Portname { get; set; }
         private int BaudRate { get; set; }
 
-        private StopBits StopBites { get; set; }
+        private StopBits StopBits { get; set; }
         private Parity Parity { get; set; }
-        private int Databites { get; set; }
+        private int DataBits { get; set; }
         private Parity GetSelectedParity(string parity)
         {
             switch (parity)
@@ -88,7 +88,7 @@ namespace DrariRia
                     return StopBits.One;
             }
         }
-        private bool switch1 = false;
+        private bool portExists = false;
 
         /// <summary>
         /// 开启串口
@@ -105,17 +105,17 @@ namespace DrariRia
             {
                 Portname = com.ToUpper();
                 this.BaudRate = int.Parse(BaudRate);
-                StopBites = GetSelectedStopBits(stopbits);
+                StopBits = GetSelectedStopBits(stopbits);
                 Parity = GetSelectedParity(parity);
-                Databites = int.Parse(databites);
+                DataBits = int.Parse(databites);
 
-                string[] ss = System.IO.Ports.SerialPort.GetPortNames();
-                for (int i = 0; i < ss.Length; i++)
+                string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
+                for (int i = 0; i < portNames.Length; i++)
                 {
-                    ss[i] = ss[i].ToUpper();
+                    portNames[i] = portNames[i].ToUpper();
                 }
 
-                switch1 = (ss.Contains(Portname));
+                portExists = (portNames.Contains(Portname));
                 Serialport.DataReceived += Serportrece;
                 if (!Serialport.IsOpen)
                 {
@@ -143,17 +143,17 @@ namespace DrariRia
             {
                 Portname = com.ToUpper();
                 this.BaudRate = BaudRate;
-                StopBites = stopbits;
+                StopBits = stopbits;
                 Parity = parity;
-                Databites = databites;
+                DataBits = databites;
 
-                string[] ss = System.IO.Ports.SerialPort.GetPortNames();
-                for (int i = 0; i < ss.Length; i++)
+                string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
+                for (int i = 0; i < portNames.Length; i++)
                 {
-                    ss[i] = ss[i].ToUpper();
+                    portNames[i] = portNames[i].ToUpper();
                 }
 
-                switch1 = (ss.Contains(Portname));
+                portExists = (portNames.Contains(Portname));
                 Serialport.DataReceived += Serportrece;
                 if (!Serialport.IsOpen)
                 {
@@ -187,22 +187,22 @@ namespace DrariRia
                 {
                     if (!Serialport1.IsOpen)
                     {
-                        Serialport1.DataBits = Databites;
+                        Serialport1.DataBits = DataBits;
                         Serialport1.BaudRate = BaudRate;
                         Serialport1.PortName = Portname;
-                        Serialport1.StopBits = StopBites;
+                        Serialport1.StopBits = StopBits;
                         Serialport1.Parity = Parity;
                         Serialport1.Open();
                         return Serialport1;
                     }
 
-                    string[] sss = System.IO.Ports.SerialPort.GetPortNames();
-                    for (int i = 0; i < sss.Length; i++)
+                    string[] portNames = System.IO.Ports.SerialPort.GetPortNames();
+                    for (int i = 0; i < portNames.Length; i++)
                     {
-                        sss[i] = sss[i].ToUpper();
+                        portNames[i] = portNames[i].ToUpper();
                     }
 
-                    switch1 = (sss.Contains(Portname.ToUpper()));
+                    portExists = (portNames.Contains(Portname.ToUpper()));
                 }
                 catch (Exception e)
                 {
@@ -271,11 +271,11 @@ namespace DrariRia
                     {
                         if ((rtn & 0x01) == 1)
                         {
-                            rtn = (UInt32)((rtn >> 1) ^ 0xA001);
+                            rtn = (rtn >> 1) ^ 0xA001;
                         }
                         else
                         {
-                            rtn = (UInt32)(rtn >> 1);
+                            rtn = rtn >> 1;
                         }
                     }
                 }
@@ -314,9 +314,7 @@ namespace DrariRia
             try
             {
 
-                byte[] ATCdataArr = BitConverter.GetBytes(_addr);
-
-                if (switch1)
+                if (portExists)
                 {
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x03;//功能码
@@ -340,8 +338,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(values, 0, (uint)(count - 2));
                         if (crc == crc3[1] && crc2 == crc3[0])
                         {
-                            byte station = values[1];//站号
-                            if (station == 0x03)
+                            byte functionCode = values[1];//功能码
+                            if (functionCode == 0x03)
                             {
                                 byte cnt = values[2];
                                 for (int i = 0; i < cnt / 2; i++)
@@ -375,9 +373,7 @@ namespace DrariRia
             try
             {
 
-                byte[] ATCdataArr = BitConverter.GetBytes(_addr);
-
-                if (switch1)
+                if (portExists)
                 {
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x03;//功能码
@@ -401,8 +397,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(values, 0, (uint)(count - 2));
                         if (crc == crc3[1] && crc2 == crc3[0])
                         {
-                            byte station = values[1];//站号
-                            if (station == 0x03)
+                            byte functionCode = values[1];//功能码
+                            if (functionCode == 0x03)
                             {
                                 byte cnt = values[2];
                                 for (int i = 0; i < cnt / 2; i++)
@@ -430,26 +426,24 @@ namespace DrariRia
         /// <returns></returns>
         public UInt32[] Ruint32(int _addr, byte _stand, int _length)
         {
-            var _length1 = _length * 2;
+            var registerCount = _length * 2;
             var getValue = new UInt32[_length];
             byte[] Instruction = new byte[20];
             try
             {
-                byte[] ATCdataArr = BitConverter.GetBytes(_addr);
-
-                if (switch1)
+                if (portExists)
                 {
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x03;//功能码
                     Instruction[2] = Bytearr(_addr)[0];//地址高位
                     Instruction[3] = Bytearr(_addr)[1];//地址低位
-                    Instruction[4] = Bytearr(_length1)[0];//长度
-                    Instruction[5] = Bytearr(_length1)[1];//长度
+                    Instruction[4] = Bytearr(registerCount)[0];//长度
+                    Instruction[5] = Bytearr(registerCount)[1];//长度
                     Instruction[6] = Crcchecking(Instruction, 0, 6)[0];//校验CRC16
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
-                    WaitReply(5 + _length1 * 2);//等待应答
+                    WaitReply(5 + registerCount * 2);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -461,8 +455,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(values, 0, (uint)(count - 2));
                         if (crc == crc3[1] && crc2 == crc3[0])
                         {
-                            byte station = values[1];//站号
-                            if (station == 0x03)
+                            byte functionCode = values[1];//功能码
+                            if (functionCode == 0x03)
                             {
                                 byte cnt = values[2];
                                 for (int i = 0; i < cnt / 4; i++)
@@ -492,27 +486,25 @@ namespace DrariRia
         /// <returns></returns>
         public Int32[] Rint32(int _addr, byte _stand, int _length)
         {
-            var _length1 = _length * 2;
+            var registerCount = _length * 2;
             var getValue = new Int32[_length];
             byte[] Instruction = new byte[20];
             try
             {
-                byte[] ATCdataArr = BitConverter.GetBytes(_addr);
-
-                if (switch1)
+                if (portExists)
                 {
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x03;//功能码
                     Instruction[2] = Bytearr(_addr)[0];//地址高位
                     Instruction[3] = Bytearr(_addr)[1];//地址低位
-                    Instruction[4] = Bytearr(_length1)[0];//长度
-                    Instruction[5] = Bytearr(_length1)[1];//长度
+                    Instruction[4] = Bytearr(registerCount)[0];//长度
+                    Instruction[5] = Bytearr(registerCount)[1];//长度
                     Instruction[6] = Crcchecking(Instruction, 0, 6)[0];//校验CRC16
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.DiscardInBuffer();
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
-                    WaitReply(5 + _length1 * 2);//等待应答
+                    WaitReply(5 + registerCount * 2);//等待应答
                     int count = Serialport.BytesToRead;
 
                     byte[] values = new byte[count];//创建读取的对象
@@ -525,8 +517,8 @@ namespace DrariRia
 
                         if (crc == crc3[1] && crc2 == crc3[0])
                         {
-                            byte station = values[1];//站号
-                            if (station == 0x03)
+                            byte functionCode = values[1];//功能码
+                            if (functionCode == 0x03)
                             {
                                 byte cnt = values[2];
                                 for (int i = 0; i < cnt / 4; i++)
@@ -555,26 +547,24 @@ namespace DrariRia
         /// <returns></returns>
         public float[] Rfloat(int _addr, byte _stand, int _length)
         {
-            var _length1 = _length * 2;
+            var registerCount = _length * 2;
             var getValue = new float[_length];
             byte[] Instruction = new byte[20];
             try
             {
-                byte[] ATCdataArr = BitConverter.GetBytes(_addr);
-
-                if (switch1)
+                if (portExists)
                 {
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x03;//功能码
                     Instruction[2] = Bytearr(_addr)[0];//地址高位
                     Instruction[3] = Bytearr(_addr)[1];//地址低位
-                    Instruction[4] = Bytearr(_length1)[0];//长度
-                    Instruction[5] = Bytearr(_length1)[1];//长度
+                    Instruction[4] = Bytearr(registerCount)[0];//长度
+                    Instruction[5] = Bytearr(registerCount)[1];//长度
                     Instruction[6] = Crcchecking(Instruction, 0, 6)[0];//校验CRC16
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
-                    WaitReply(5 + _length1 * 2);//等待应答
+                    WaitReply(5 + registerCount * 2);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -586,8 +576,8 @@ namespace DrariRia
 
                         if (crc == crc3[1] && crc2 == crc3[0])
                         {
-                            byte station = values[1];//站号
-                            if (station == 0x03)
+                            byte functionCode = values[1];//功能码
+                            if (functionCode == 0x03)
                             {
                                 byte cnt = values[2];
                                 for (int i = 0; i < cnt / 4; i++)
@@ -616,27 +606,24 @@ namespace DrariRia
         /// <returns></returns>
         public bool[] Rbite(int _addr, byte _stand, int _length)
         {
-            var _length1 = _length;
             var getValue = new bool[1000];
             byte[] Instruction = new byte[20];
 
             try
             {
-                byte[] ATCdataArr = BitConverter.GetBytes(_addr);
-
-                if (switch1)
+                if (portExists)
                 {
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x01;//功能码
                     Instruction[2] = Bytearr(_addr)[0];//地址高位
                     Instruction[3] = Bytearr(_addr)[1];//地址低位
-                    Instruction[4] = Bytearr(_length1)[0];//长度
-                    Instruction[5] = Bytearr(_length1)[1];//长度
+                    Instruction[4] = Bytearr(_length)[0];//长度
+                    Instruction[5] = Bytearr(_length)[1];//长度
                     Instruction[6] = Crcchecking(Instruction, 0, 6)[0];//校验CRC16
                     Instruction[7] = Crcchecking(Instruction, 0, 6)[1];//校验CRC16
                     Serialport.Write(Instruction, 0, 8);
                     Thread.Sleep(30);//时间优化
-                    WaitReply(5 + (_length1 + 7) / 8);//等待应答
+                    WaitReply(5 + (_length + 7) / 8);//等待应答
                     int count = Serialport.BytesToRead;
                     byte[] values = new byte[count];//创建读取的对象
                     if (count > 5)
@@ -649,8 +636,8 @@ namespace DrariRia
                         if (crc == crc3[1] && crc2 == crc3[0])
                         {
                             byte cnt = values[2];
-                            byte station = values[1];//站号
-                            if (station == 0x01)
+                            byte functionCode = values[1];//功能码
+                            if (functionCode == 0x01)
                             {
                                 for (int i = 0; i < cnt; i++)
                                 {
@@ -685,9 +672,9 @@ namespace DrariRia
             byte _value = 0;
             byte[] Instruction = new byte[20];
 
-            if (switch1)
+            if (portExists)
             {
-                byte[] ATCdataArr = BitConverter.GetBytes(_addr);
+                byte[] addressBytes = BitConverter.GetBytes(_addr);
 
                 byte addr_l = 0;
                 byte addr_h = 1;
@@ -695,13 +682,13 @@ namespace DrariRia
                 {
                     if (_addr > 255)
                     {
-                        addr_h = ATCdataArr[ATCdataArr.Length - 3];
-                        addr_l = ATCdataArr[ATCdataArr.Length - 4];
+                        addr_h = addressBytes[addressBytes.Length - 3];
+                        addr_l = addressBytes[addressBytes.Length - 4];
                     }
                     if (!(_addr > 255))
                     {
                         addr_h = 0;
-                        addr_l = ATCdataArr[0];
+                        addr_l = addressBytes[0];
                     }
                     if (_bool)
                     {
@@ -729,9 +716,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(values, 0, (uint)(count - 2));
                         if (crc == crc3[1] && crc2 == crc3[0])
                         {
-                            byte cnt = values[2];
-                            byte station = values[1];//站号
-                            if (station == 0x05)
+                            byte functionCode = values[1];//功能码
+                            if (functionCode == 0x05)
                             {
                                 issuccess = true;
                             }
@@ -760,27 +746,26 @@ namespace DrariRia
             var issuccess = false;
             try
             {
-                if (switch1)
+                if (portExists)
                 {
                     var buffer = new byte[1000];
                     byte addr_l = 0;
                     byte addr_h = 1;
                     byte[] Instruction = new byte[20];
-                    byte[] ATCdataArr = BitConverter.GetBytes(_addr);
+                    byte[] addressBytes = BitConverter.GetBytes(_addr);
                     if (_data < 32767 || _data > -32767)
                     {
                         if (_addr > 255)
                         {
-                            addr_h = ATCdataArr[ATCdataArr.Length - 3];
-                            addr_l = ATCdataArr[ATCdataArr.Length - 4];
+                            addr_h = addressBytes[addressBytes.Length - 3];
+                            addr_l = addressBytes[addressBytes.Length - 4];
                         }
                         if (!(_addr > 255))
                         {
                             addr_h = 0;
-                            addr_l = ATCdataArr[0];
+                            addr_l = addressBytes[0];
                         }
-                        Int16 idata = Convert.ToInt16(_data);
-                        var byteWord = BitConverter.GetBytes(idata);
+                        var byteWord = BitConverter.GetBytes(_data);
 
                         Instruction[0] = _stand;//站号
                         Instruction[1] = 0x06;//功能码
@@ -805,8 +790,8 @@ namespace DrariRia
                             byte[] crc3 = Crcchecking(buffer, 0, (uint)(count - 2));
                             if (crc2 == crc3[0] && crc == crc3[1])
                             {
-                                byte station = buffer[1];//站号
-                                if (station == 0x06)
+                                byte functionCode = buffer[1];//功能码
+                                if (functionCode == 0x06)
                                 {
                                     issuccess = true;
                                 }
@@ -834,25 +819,24 @@ namespace DrariRia
             var issuccess = false;
             try
             {
-                if (switch1)
+                if (portExists)
                 {
                     var buffer = new byte[1000];
                     byte addr_l = 0;
                     byte addr_h = 1;
                     byte[] Instruction = new byte[20];
-                    byte[] ATCdataArr = BitConverter.GetBytes(_addr);
+                    byte[] addressBytes = BitConverter.GetBytes(_addr);
                     if (_addr > 255)
                     {
-                        addr_h = ATCdataArr[ATCdataArr.Length - 3];
-                        addr_l = ATCdataArr[ATCdataArr.Length - 4];
+                        addr_h = addressBytes[addressBytes.Length - 3];
+                        addr_l = addressBytes[addressBytes.Length - 4];
                     }
                     if (!(_addr > 255))
                     {
                         addr_h = 0;
-                        addr_l = ATCdataArr[0];
+                        addr_l = addressBytes[0];
                     }
-                    UInt16 idata = Convert.ToUInt16(_data);
-                    var byteWord = BitConverter.GetBytes(idata);
+                    var byteWord = BitConverter.GetBytes(_data);
 
                     Instruction[0] = _stand;//站号
                     Instruction[1] = 0x06;//功能码
@@ -876,8 +860,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(buffer, 0, (uint)(count - 2));
                         if (crc2 == crc3[0] && crc == crc3[1])
                         {
-                            byte station = buffer[1];//站号
-                            if (station == 0x06)
+                            byte functionCode = buffer[1];//功能码
+                            if (functionCode == 0x06)
                             {
                                 issuccess = true;
                             }
@@ -903,23 +887,23 @@ namespace DrariRia
            var issuccess = false;
            try
             {
-                if (switch1)
+                if (portExists)
                 {
                     Thread.Sleep(30);
                     var buffer = new byte[1000];
                     byte addr_l = 0;
                     byte addr_h = 1;
                     byte[] Instruction = new byte[20];
-                    byte[] ATCdataArr = BitConverter.GetBytes(_addr);
+                    byte[] addressBytes = BitConverter.GetBytes(_addr);
                     if (_addr > 255)
                     {
-                        addr_h = ATCdataArr[ATCdataArr.Length - 3];
-                        addr_l = ATCdataArr[ATCdataArr.Length - 4];
+                        addr_h = addressBytes[addressBytes.Length - 3];
+                        addr_l = addressBytes[addressBytes.Length - 4];
                     }
                     if (!(_addr > 255))
                     {
                         addr_h = 0;
-                        addr_l = ATCdataArr[0];
+                        addr_l = addressBytes[0];
                     }
                     var byteWord = BitConverter.GetBytes(_data);
 
@@ -949,8 +933,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(buffer, 0, (uint)(count - 2));
                         if (crc2 == crc3[0] && crc == crc3[1])
                         {
-                            byte station = buffer[1];//站号
-                            if (station == 0x10)
+                            byte functionCode = buffer[1];//功能码
+                            if (functionCode == 0x10)
                             {
                                 issuccess = true;
                             }
@@ -976,22 +960,22 @@ namespace DrariRia
             var issuccess = false;
             try
             {
-                if (switch1)
+                if (portExists)
                 {
                     var buffer = new byte[1000];
                     byte addr_l = 0;
                     byte addr_h = 1;
                     byte[] Instruction = new byte[20];
-                    byte[] ATCdataArr = BitConverter.GetBytes(_addr);
+                    byte[] addressBytes = BitConverter.GetBytes(_addr);
                     if (_addr > 255)
                     {
-                        addr_h = ATCdataArr[ATCdataArr.Length - 3];
-                        addr_l = ATCdataArr[ATCdataArr.Length - 4];
+                        addr_h = addressBytes[addressBytes.Length - 3];
+                        addr_l = addressBytes[addressBytes.Length - 4];
                     }
                     if (!(_addr > 255))
                     {
                         addr_h = 0;
-                        addr_l = ATCdataArr[0];
+                        addr_l = addressBytes[0];
                     }
                     var byteWord = BitConverter.GetBytes(_data);
 
@@ -1021,8 +1005,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(buffer, 0, (uint)(count - 2));
                         if (crc2 == crc3[0] && crc == crc3[1])
                         {
-                            byte station = buffer[1];//站号
-                            if (station == 0x10)
+                            byte functionCode = buffer[1];//功能码
+                            if (functionCode == 0x10)
                             {
                                 issuccess = true;
                             }
@@ -1049,22 +1033,22 @@ namespace DrariRia
             var issuccess = false;
             try
             {
-                if (switch1)
+                if (portExists)
                 {
                     var buffer = new byte[1000];
                     byte addr_l = 0;
                     byte addr_h = 1;
                     byte[] Instruction = new byte[20];
-                    byte[] ATCdataArr = BitConverter.GetBytes(_addr);
+                    byte[] addressBytes = BitConverter.GetBytes(_addr);
                     if (_addr > 255)
                     {
-                        addr_h = ATCdataArr[ATCdataArr.Length - 3];
-                        addr_l = ATCdataArr[ATCdataArr.Length - 4];
+                        addr_h = addressBytes[addressBytes.Length - 3];
+                        addr_l = addressBytes[addressBytes.Length - 4];
                     }
                     if (!(_addr > 255))
                     {
                         addr_h = 0;
-                        addr_l = ATCdataArr[0];
+                        addr_l = addressBytes[0];
                     }
                     var byteWord = BitConverter.GetBytes(_data);
 
@@ -1093,8 +1077,8 @@ namespace DrariRia
                         byte[] crc3 = Crcchecking(buffer, 0, (uint)(count - 2));
                         if (crc2 == crc3[0] && crc == crc3[1])
                         {
-                            byte station = buffer[1];//站号
-                            if (station == 0x10)
+                            byte functionCode = buffer[1];//功能码
+                            if (functionCode == 0x10)
                             {
                                 issuccess = true;
                             }
