@@ -176,25 +176,22 @@ namespace DrariRia
 
 
             XmlDocument xmlDoc = new XmlDocument();
-            string aim;
-            aim = xmlFileName;
-            string[] allline = Regex.Split(aim, "\\\\", RegexOptions.IgnoreCase);
-            string directory1 = "";
-            for (int i = 0; i < allline.Length - 1; i++)
+            string[] pathParts = Regex.Split(xmlFileName, "\\\\", RegexOptions.IgnoreCase);
+            string directory = "";
+            for (int i = 0; i < pathParts.Length - 1; i++)
             {
-                if (i == allline.Length - 2)//最后
-                    directory1 += allline[i];
-                else directory1 += (allline[i] + "\\");
+                if (i == pathParts.Length - 2)//最后
+                    directory += pathParts[i];
+                else directory += (pathParts[i] + "\\");
             }
-            if (directory1 != "" && !Directory.Exists(directory1))
-                Directory.CreateDirectory(directory1);
+            if (directory != "" && !Directory.Exists(directory))
+                Directory.CreateDirectory(directory);
 
             if (!File.Exists(xmlFileName))
             {
                 CreateNewXmlFile(xmlFileName, rootName, subrootName, subsubrootName, ElementName);
             }
 
-            xmlDoc = new XmlDocument();
             xmlDoc.Load(xmlFileName);
             XmlNode rootNode = xmlDoc.SelectSingleNode(rootName);//root节点
             XmlNode subrootNode = rootNode.SelectSingleNode(subrootName);
@@ -646,18 +643,16 @@ namespace DrariRia
         {
             //判断conf文件是否存在，不存在创建-------
             XmlDocument xmlDoc = new XmlDocument();
-            string aim;
-            aim = xmlFileName;
-            string[] allline = Regex.Split(aim, "\\\\", RegexOptions.IgnoreCase);
-            string directory1 = "";
-            for (int i = 0; i < allline.Length - 1; i++)
+            string[] pathParts = Regex.Split(xmlFileName, "\\\\", RegexOptions.IgnoreCase);
+            string directory = "";
+            for (int i = 0; i < pathParts.Length - 1; i++)
             {
-                if (i == allline.Length - 2)//最后
-                    directory1 += allline[i];
-                else directory1 += (allline[i] + "\\");
+                if (i == pathParts.Length - 2)//最后
+                    directory += pathParts[i];
+                else directory += (pathParts[i] + "\\");
             }
-            if (directory1 != "" && !Directory.Exists(directory1))
-                Directory.CreateDirectory(directory1);
+            if (directory != "" && !Directory.Exists(directory))
+                Directory.CreateDirectory(directory);
 
             if (!File.Exists(xmlFileName))
             {
@@ -781,7 +776,7 @@ namespace DrariRia
             for (int i = 0; i < ChildAttributeName.Length; i++)
             {
 
-                mreadAttri[i] = (string)child.GetAttribute(ChildAttributeName[i]);
+                mreadAttri[i] = child.GetAttribute(ChildAttributeName[i]);
 
             }
             ChildAttributeValue = mreadAttri;
@@ -848,7 +843,7 @@ namespace DrariRia
             XmlElement child = (XmlElement)subroot.SelectSingleNode(ChildElementName);
             for (int i = 0; i < ChildAttributeName.Length; i++)
             {
-                mreadAttri[i] = (string)child.GetAttribute(ChildAttributeName[i]);
+                mreadAttri[i] = child.GetAttribute(ChildAttributeName[i]);
             }
             XmlNodeList grandchild = child.ChildNodes;//获取所有子节点
             foreach (XmlNode xn in grandchild)
@@ -888,7 +883,7 @@ namespace DrariRia
             XmlElement child = (XmlElement)subsubroot.SelectSingleNode(ChildElementName);
             for (int i = 0; i < ChildAttributeName.Length; i++)
             {
-                mreadAttri[i] = (string)child.GetAttribute(ChildAttributeName[i]);
+                mreadAttri[i] = child.GetAttribute(ChildAttributeName[i]);
             }
             XmlNodeList grandchild = child.ChildNodes;//获取所有子节点
             foreach (XmlNode xn in grandchild)
@@ -923,7 +918,7 @@ namespace DrariRia
             XmlElement child = (XmlElement)rootNode.SelectSingleNode(ChildElementName);
             for (int i = 0; i < ChildAttributeName.Length; i++)
             {
-                mreadAttri[i] = (string)child.GetAttribute(ChildAttributeName[i]);
+                mreadAttri[i] = child.GetAttribute(ChildAttributeName[i]);
 
             }
             XmlNodeList grandchild = child.ChildNodes;//获取所有子节点
@@ -1102,9 +1097,9 @@ namespace DrariRia
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.Load(xmlFileName);
-            XDocument xmreq = XDocument.Parse(xmlDoc.OuterXml);
-            xmreq.Root.Add(new XComment(mrootName), new XElement(MElementName, new XElement(mrootName, MElementName, Value)));
-            xmreq.Save(xmlFileName);
+            XDocument document = XDocument.Parse(xmlDoc.OuterXml);
+            document.Root.Add(new XComment(mrootName), new XElement(MElementName, new XElement(mrootName, MElementName, Value)));
+            document.Save(xmlFileName);
         }
 
     }

@@ -68,7 +68,7 @@ namespace DrariRia
             }
             catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show("异常：" + e.Message, "服务器侦听", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+                MessageBox.Show("异常：" + e.Message, "服务器侦听", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                 return false;
             }
         }
@@ -86,15 +86,15 @@ namespace DrariRia
                     else
                         dictSocket[remoteIp] = sokConnection;
 
-                    Thread thradClient = new Thread(ReceiveMsg)
+                    Thread threadClient = new Thread(ReceiveMsg)
                     {
                         IsBackground = true
                     };
-                    thradClient.Start(sokConnection);
+                    threadClient.Start(sokConnection);
                     if (!dictThread.ContainsKey(remoteIp))
-                        dictThread.Add(remoteIp, thradClient);
+                        dictThread.Add(remoteIp, threadClient);
                     else
-                        dictThread[remoteIp] = thradClient;
+                        dictThread[remoteIp] = threadClient;
                 }
 
 
@@ -104,20 +104,20 @@ namespace DrariRia
         }
 
 
-        void ReceiveMsg(object sokConnectionparn)
+        void ReceiveMsg(object sokConnectionParam)
         {
-            Socket sokConnection = sokConnectionparn as Socket;
+            Socket sokConnection = sokConnectionParam as Socket;
             string remoteIp = sokConnection.RemoteEndPoint.ToString().Split(':')[0];
             try
             {
                 while (true)
                 {
-                    byte[] recString = new byte[1024];
-                    int length = sokConnection.Receive(recString);
+                    byte[] recBuffer = new byte[1024];
+                    int length = sokConnection.Receive(recBuffer);
                     if (length > 0)
                     {
                         byte[] contain = new byte[length];
-                        Array.Copy(recString, contain, length);
+                        Array.Copy(recBuffer, contain, length);
                         TcpReceiveEvent?.Invoke(remoteIp, contain);
                     }
                     else
@@ -140,18 +140,18 @@ namespace DrariRia
         public void CloseTcpConnect(string ip)
         {
             Socket sokConnection = null;
-            Thread thradClient = null;
+            Thread threadClient = null;
             lock (dictSocket)
             {
                 if (dictSocket.ContainsKey(ip))
                 {
                     sokConnection = dictSocket[ip];
-                    thradClient = dictThread[ip];
+                    threadClient = dictThread[ip];
                 }
             }
             if (sokConnection != null)
             {
-                thradClient.Abort();
+                threadClient.Abort();
                 sokConnection.Close();
             }
         }

@@ -33,8 +33,8 @@ namespace DrariRia
             {
                 HTuple hv_Row1, hv_Column1, hv_Row2, hv_Column2;
                 HOperatorSet.GetImageSize(hObject, out HTuple hv_IW, out HTuple hv_IH);
-                double ImageProportion = (double)hv_IW / (double)hWindowControl.Width;
-                double ImageProportionH = (double)hv_IH / (double)hWindowControl.Height;
+                double ImageProportion = (double)hv_IW / hWindowControl.Width;
+                double ImageProportionH = (double)hv_IH / hWindowControl.Height;
                 if (ImageProportion > ImageProportionH)
                 {
                     //上宽下窄
@@ -64,8 +64,8 @@ namespace DrariRia
             try
             {
                 HTuple hv_Row1, hv_Column1, hv_Row2, hv_Column2;
-                double ImageProportion = (double)hv_Width / (double)hWindowControl.Width;
-                double ImageProportionH = (double)hv_Height / (double)hWindowControl.Height;
+                double ImageProportion = (double)hv_Width / hWindowControl.Width;
+                double ImageProportionH = (double)hv_Height / hWindowControl.Height;
                 if (ImageProportion > ImageProportionH)
                 {
                     //上宽下窄
@@ -814,13 +814,10 @@ namespace DrariRia
             {
 
                 //生成轮廓和模型图片
-                HOperatorSet.InspectShapeModel(HImageReduced, out HObject Model_Images, out HObject Model_Regions, 4, 30);
+                HOperatorSet.InspectShapeModel(HImageReduced, out HModelImages, out HModelRegions, 4, 30);
                 //创建HRegion模板匹配模型创建匹配模型
                 HOperatorSet.CreateShapeModel(HImageReduced, "auto", angleStart.TupleRad(), angleEnd.TupleRad(), 0,
-                        "auto", "use_polarity", "auto", 3, out HalconDotNet.HTuple HModelID1);
-                HModelImages = Model_Images;
-                HModelRegions = Model_Regions;
-                HModelID = HModelID1;
+                        "auto", "use_polarity", "auto", 3, out HModelID);
                 return 1;
             }
             catch
@@ -858,7 +855,6 @@ namespace DrariRia
                 column = null;
                 angle = null;
                 score = null;
-                NregionAffineTrans = null;
 
                 NregionAffineTrans = new List<HObject>();
                 if (image == null || modelID == null) return 0;
@@ -875,18 +871,18 @@ namespace DrariRia
                     // Get the model contours
 
 
-                    HOperatorSet.GetShapeModelContours(out HObject homMat3DModel, modelID, 1);
+                    HOperatorSet.GetShapeModelContours(out HObject modelContours, modelID, 1);
                     // Get affine transformation based on  model pose
 
-                    HOperatorSet.HomMat2dIdentity(out HTuple homMat3DIdentity);
+                    HOperatorSet.HomMat2dIdentity(out HTuple homMat2DIdentity);
 
 
-                    HOperatorSet.HomMat2dTranslate(homMat3DIdentity, (row[i]), (column[i]), out HTuple homMat3DTranslate);
+                    HOperatorSet.HomMat2dTranslate(homMat2DIdentity, (row[i]), (column[i]), out HTuple homMat2DTranslate);
 
-                    HOperatorSet.HomMat2dRotate(homMat3DTranslate, matchAngle, row[i], column[i], out HTuple homMat3DRotate);
+                    HOperatorSet.HomMat2dRotate(homMat2DTranslate, matchAngle, row[i], column[i], out HTuple homMat2DRotate);
 
                     // Affinely transform the model contours
-                    HOperatorSet.AffineTransContourXld(homMat3DModel, out HObject hXldAffineTrans, homMat3DRotate);
+                    HOperatorSet.AffineTransContourXld(modelContours, out HObject hXldAffineTrans, homMat2DRotate);
                     NregionAffineTrans.Add(hXldAffineTrans);
                 }
 
@@ -911,7 +907,6 @@ namespace DrariRia
                 column = null;
                 angle = null;
                 score = null;
-                NregionAffineTrans = null;
 
                 NregionAffineTrans = new List<HObject>();
                 if (image == null || modelID == null) return 0;
@@ -929,25 +924,25 @@ namespace DrariRia
 
 
 
-                    HOperatorSet.GetShapeModelContours(out HObject homMat3DModel, modelID, 1);
+                    HOperatorSet.GetShapeModelContours(out HObject modelContours, modelID, 1);
                     // Get affine transformation based on  model pose
 
-                    HOperatorSet.HomMat2dIdentity(out HTuple homMat3DIdentity);
-                    HOperatorSet.HomMat2dTranslate(homMat3DIdentity, row[i], column[i], out HTuple homMat3DTranslate);
-                    HOperatorSet.HomMat2dRotate(homMat3DTranslate, matchAngle, row[i], column[i], out HTuple homMat3DRotate);
+                    HOperatorSet.HomMat2dIdentity(out HTuple homMat2DIdentity);
+                    HOperatorSet.HomMat2dTranslate(homMat2DIdentity, row[i], column[i], out HTuple homMat2DTranslate);
+                    HOperatorSet.HomMat2dRotate(homMat2DTranslate, matchAngle, row[i], column[i], out HTuple homMat2DRotate);
 
                     // Affinely transform the model contours
-                    HOperatorSet.AffineTransContourXld(homMat3DModel, out HObject hXldAffineTrans, homMat3DRotate);
+                    HOperatorSet.AffineTransContourXld(modelContours, out HObject hXldAffineTrans, homMat2DRotate);
                     NregionAffineTrans.Add(hXldAffineTrans);
 
                     HOperatorSet.AreaCenter(HRegion1, out HTuple areaRegion, out HTuple m1CenterRow, out HTuple m1CenterColumn);
                     HTuple patTranY = row[i] - m1CenterRow;
                     HTuple patTranX = column[i] - m1CenterColumn;
                     HOperatorSet.HomMat2dIdentity(out HTuple hv_MovementOfObject_2Result);
-                    HOperatorSet.HomMat2dTranslate(hv_MovementOfObject_2Result, patTranY, patTranX, out HTuple homMat3DTranslate1);
-                    HOperatorSet.HomMat2dRotate(homMat3DTranslate1, matchAngle, row[i], column[i], out HTuple homMat3DRotate1);
+                    HOperatorSet.HomMat2dTranslate(hv_MovementOfObject_2Result, patTranY, patTranX, out HTuple homMat2DTranslate1);
+                    HOperatorSet.HomMat2dRotate(homMat2DTranslate1, matchAngle, row[i], column[i], out HTuple homMat2DRotate1);
 
-                    HOperatorSet.AffineTransRegion(HRegion, out HObject hRegionAffineTrans, homMat3DRotate1, "nearest_neighbor");
+                    HOperatorSet.AffineTransRegion(HRegion, out HObject hRegionAffineTrans, homMat2DRotate1, "nearest_neighbor");
                     NregionAffineTrans.Add(hRegionAffineTrans);
                 }
                 return 1;
@@ -971,7 +966,6 @@ namespace DrariRia
                 column = null;
                 angle = null;
                 score = null;
-                NregionAffineTrans = null;
 
                 NregionAffineTrans = new List<HObject>();
                 if (image == null || modelID == null) return 0;
@@ -988,24 +982,24 @@ namespace DrariRia
                     // Get the model contours
 
 
-                    HOperatorSet.GetShapeModelContours(out HObject homMat3DModel, modelID, 1);
+                    HOperatorSet.GetShapeModelContours(out HObject modelContours, modelID, 1);
                     // Get affine transformation based on  model pose
 
-                    HOperatorSet.HomMat2dIdentity(out HTuple homMat3DIdentity);
-                    HOperatorSet.HomMat2dTranslate(homMat3DIdentity, row[i], column[i], out HTuple homMat3DTranslate);
-                    HOperatorSet.HomMat2dRotate(homMat3DTranslate, matchAngle, row[i], column[i], out HTuple homMat3DRotate);
+                    HOperatorSet.HomMat2dIdentity(out HTuple homMat2DIdentity);
+                    HOperatorSet.HomMat2dTranslate(homMat2DIdentity, row[i], column[i], out HTuple homMat2DTranslate);
+                    HOperatorSet.HomMat2dRotate(homMat2DTranslate, matchAngle, row[i], column[i], out HTuple homMat2DRotate);
 
                     // Affinely transform the model contours
-                    HOperatorSet.AffineTransContourXld(homMat3DModel, out HObject hXldAffineTrans, homMat3DRotate);
+                    HOperatorSet.AffineTransContourXld(modelContours, out HObject hXldAffineTrans, homMat2DRotate);
                     NregionAffineTrans.Add(hXldAffineTrans);
                     HOperatorSet.AreaCenter(HRegion, out HTuple areaRegion, out HTuple m1CenterRow, out HTuple m1CenterColumn);
                     HTuple patTranY = row[i] - m1CenterRow;
                     HTuple patTranX = column[i] - m1CenterColumn;
                     HOperatorSet.HomMat2dIdentity(out HTuple hv_MovementOfObject_2Result);
-                    HOperatorSet.HomMat2dTranslate(hv_MovementOfObject_2Result, patTranY, patTranX, out HTuple homMat3DTranslate1);
-                    HOperatorSet.HomMat2dRotate(homMat3DTranslate1, matchAngle, row[i], column[i], out HTuple homMat3DRotate1);
+                    HOperatorSet.HomMat2dTranslate(hv_MovementOfObject_2Result, patTranY, patTranX, out HTuple homMat2DTranslate1);
+                    HOperatorSet.HomMat2dRotate(homMat2DTranslate1, matchAngle, row[i], column[i], out HTuple homMat2DRotate1);
 
-                    HOperatorSet.AffineTransRegion(HRegion, out HObject hRegionAffineTrans, homMat3DRotate1, "nearest_neighbor");
+                    HOperatorSet.AffineTransRegion(HRegion, out HObject hRegionAffineTrans, homMat2DRotate1, "nearest_neighbor");
                     NregionAffineTrans.Add(hRegionAffineTrans);
                 }
                 return 1;
@@ -1029,7 +1023,6 @@ namespace DrariRia
                 column = null;
                 angle = null;
                 score = null;
-                NregionAffineTrans = null;
 
                 NregionAffineTrans = new List<HObject>();
                 NregionAffineTrans1 = new List<HObject>();
@@ -1047,24 +1040,24 @@ namespace DrariRia
                     // Get the model contours
 
 
-                    HOperatorSet.GetShapeModelContours(out HObject homMat3DModel, modelID, 1);
+                    HOperatorSet.GetShapeModelContours(out HObject modelContours, modelID, 1);
                     // Get affine transformation based on  model pose
 
-                    HOperatorSet.HomMat2dIdentity(out HTuple homMat3DIdentity);
-                    HOperatorSet.HomMat2dTranslate(homMat3DIdentity, row[i], column[i], out HTuple homMat3DTranslate);
-                    HOperatorSet.HomMat2dRotate(homMat3DTranslate, matchAngle, row[i], column[i], out HTuple homMat3DRotate);
+                    HOperatorSet.HomMat2dIdentity(out HTuple homMat2DIdentity);
+                    HOperatorSet.HomMat2dTranslate(homMat2DIdentity, row[i], column[i], out HTuple homMat2DTranslate);
+                    HOperatorSet.HomMat2dRotate(homMat2DTranslate, matchAngle, row[i], column[i], out HTuple homMat2DRotate);
 
                     // Affinely transform the model contours
-                    HOperatorSet.AffineTransContourXld(homMat3DModel, out HObject hXldAffineTrans, homMat3DRotate);
+                    HOperatorSet.AffineTransContourXld(modelContours, out HObject hXldAffineTrans, homMat2DRotate);
                     NregionAffineTrans.Add(hXldAffineTrans);
                     HOperatorSet.AreaCenter(HRegion, out HTuple areaRegion, out HTuple m1CenterRow, out HTuple m1CenterColumn);
                     HTuple patTranY = row[i] - m1CenterRow;
                     HTuple patTranX = column[i] - m1CenterColumn;
                     HOperatorSet.HomMat2dIdentity(out HTuple hv_MovementOfObject_2Result);
-                    HOperatorSet.HomMat2dTranslate(hv_MovementOfObject_2Result, patTranY, patTranX, out HTuple homMat3DTranslate1);
-                    HOperatorSet.HomMat2dRotate(homMat3DTranslate1, matchAngle, row[i], column[i], out HTuple homMat3DRotate1);
+                    HOperatorSet.HomMat2dTranslate(hv_MovementOfObject_2Result, patTranY, patTranX, out HTuple homMat2DTranslate1);
+                    HOperatorSet.HomMat2dRotate(homMat2DTranslate1, matchAngle, row[i], column[i], out HTuple homMat2DRotate1);
 
-                    HOperatorSet.AffineTransRegion(HRegion1, out HObject hRegionAffineTrans, homMat3DRotate1, "nearest_neighbor");
+                    HOperatorSet.AffineTransRegion(HRegion1, out HObject hRegionAffineTrans, homMat2DRotate1, "nearest_neighbor");
                     NregionAffineTrans1.Add(hRegionAffineTrans);
                 }
                 return 1;
