@@ -155,23 +155,23 @@ namespace HM_CameraSDK
             else
             {
                 m_mutex.WaitOne();
-                IGrabbedRawData m_frame = m_frameList.ElementAt(m_frameList.Count - 1);
+                IGrabbedRawData frame = m_frameList.ElementAt(m_frameList.Count - 1);
                 m_frameList.Clear();
                 m_mutex.ReleaseMutex();
                 GC.Collect();
                 try
                 {
-                    if ((int)m_frame.PixelFmt == 35127316) //==RGB8Packed
+                    if ((int)frame.PixelFmt == 35127316) //==RGB8Packed
                     {
-                        Bitmap mybitmap1 = m_frame.ToBitmap(true);
+                        Bitmap mybitmap1 = frame.ToBitmap(true);
                         Rectangle rect1 = new Rectangle(0, 0, mybitmap1.Width, mybitmap1.Height);
                         BitmapData srcBmpData1 = mybitmap1.LockBits(rect1, ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
                         HObject image1;
-                        HOperatorSet.GenImageInterleaved(out image1, srcBmpData1.Scan0, (HTuple)"bgr", mybitmap1.Width, mybitmap1.Height, 0, "byte", 0, 0, 0, 0, -1, 0);
+                        HOperatorSet.GenImageInterleaved(out image1, srcBmpData1.Scan0, "bgr", mybitmap1.Width, mybitmap1.Height, 0, "byte", 0, 0, 0, 0, -1, 0);
                         HImage hv_Image1 = new HImage();
-                        HTuple pointer11, pointer12, pointer13, type11, width1, height1;
-                        HOperatorSet.GetImagePointer3(image1, out pointer11, out pointer12, out pointer13, out type11, out width1, out height1);
-                        hv_Image1.GenImage3(type11, width1, height1, pointer11, pointer12, pointer13);
+                        HTuple pointerRed, pointerGreen, pointerBlue, type, width, height;
+                        HOperatorSet.GetImagePointer3(image1, out pointerRed, out pointerGreen, out pointerBlue, out type, out width, out height);
+                        hv_Image1.GenImage3(type, width, height, pointerRed, pointerGreen, pointerBlue);
                         OutCameraImageEvent(hv_Image1);//将单张图像传递出去
                         hv_Image1.Dispose();
                         image1.Dispose();
@@ -180,7 +180,7 @@ namespace HM_CameraSDK
                     }
                     else
                     {
-                        Bitmap mybitmap = m_frame.ToBitmap(false);
+                        Bitmap mybitmap = frame.ToBitmap(false);
                         Rectangle rect = new Rectangle(0, 0, mybitmap.Width, mybitmap.Height);
                         BitmapData srcBmpData = mybitmap.LockBits(rect, ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
                         HObject image;
@@ -250,32 +250,32 @@ namespace HM_CameraSDK
             switch (key)
             {
 
-                case 0:
+                case (int)ParameterName.ExposureTimeAbs:
                     result = SetPrmValue("ExposureTimeAbs", value, "Float");
                     break;
-                case 1:
+                case (int)ParameterName.GainRaw:
                     result = SetPrmValue("GainRaw", value, "Float");
                     break;
-                case 2:
+                case (int)ParameterName.TriggerDelay:
                     result = SetPrmValue("TriggerDelay", value, "Float");
                     break;
-                case 3:
+                case (int)ParameterName.AcquisitionMode:
                     result = SetPrmValue("AcquisitionMode", value, "Enumeration");
                     break;
-                case 4:
+                case (int)ParameterName.TriggerMode:
                     result = SetPrmValue("TriggerMode", value, "Enumeration");
                     break;
-                case 5:
+                case (int)ParameterName.TriggerSource:
                     result = SetPrmValue("TriggerSource", value, "Enumeration");
                     break;
-                case 6:
+                case (int)ParameterName.LineSelector:
                     result = SetPrmValue("LineSelector", value, "Enumeration");
                     break;
-                case 7:
+                case (int)ParameterName.LineMode:
                     result = SetPrmValue("LineMode", value, "Enumeration");
 
                     break;
-                case 8:
+                case (int)ParameterName.LineInverter:
                     result = SetPrmValue("LineInverter", value, "Bool");
                     break;
                 default:
@@ -303,9 +303,9 @@ namespace HM_CameraSDK
                 }
                 else if ("Integer" == type)
                 {
-                    using (IIntegraParameter EnumPrm = Camera_dev.ParameterCollection[new IntegerName(key)])
+                    using (IIntegraParameter IntPrm = Camera_dev.ParameterCollection[new IntegerName(key)])
                     {
-                        return EnumPrm.SetValue(int.Parse(value));
+                        return IntPrm.SetValue(int.Parse(value));
                     }
                 }
                 else if ("Float" == type)

@@ -22,16 +22,11 @@ namespace HM_CameraSDK
         public int HM_DahuaSDKInit()
         {
             List<CameraClass> cameralist = new List<CameraClass>();
-            CameraClass c1 = new CameraClass();
-            cameralist.Add(c1);
-            CameraClass c2 = new CameraClass();
-            cameralist.Add(c2);
-            CameraClass c3 = new CameraClass();
-            cameralist.Add(c3);
-            CameraClass c4 = new CameraClass();
-            cameralist.Add(c4);
-            CameraClass c5 = new CameraClass();
-            cameralist.Add(c5);
+            cameralist.Add(new CameraClass());
+            cameralist.Add(new CameraClass());
+            cameralist.Add(new CameraClass());
+            cameralist.Add(new CameraClass());
+            cameralist.Add(new CameraClass());
 
             List<IDeviceInfo> devices = Enumerator.EnumerateDevices();
             CameraName = new List<string>();

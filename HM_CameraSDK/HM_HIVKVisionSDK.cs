@@ -24,18 +24,12 @@ namespace HM_CameraSDK
         public int HM_HIVKVisionSDKInit()
         {
             List < HIVKVisionSDK > cameralist= new List<HIVKVisionSDK>();
-            HIVKVisionSDK c1 = new HIVKVisionSDK();
-            cameralist.Add(c1);
-            HIVKVisionSDK c2 = new HIVKVisionSDK();
-            cameralist.Add(c2);
-            HIVKVisionSDK c3 = new HIVKVisionSDK();
-            cameralist.Add(c3);
-            HIVKVisionSDK c4 = new HIVKVisionSDK();
-            cameralist.Add(c4);
-            HIVKVisionSDK c5 = new HIVKVisionSDK();
-            cameralist.Add(c5);
-            HIVKVisionSDK c6 = new HIVKVisionSDK();
-            CameraName = c6.DeviceListAcq();
+            cameralist.Add(new HIVKVisionSDK());
+            cameralist.Add(new HIVKVisionSDK());
+            cameralist.Add(new HIVKVisionSDK());
+            cameralist.Add(new HIVKVisionSDK());
+            cameralist.Add(new HIVKVisionSDK());
+            CameraName = new HIVKVisionSDK().DeviceListAcq();
             while (cameralist.Count < CameraName.Count)
             {
                 cameralist.Add(new HIVKVisionSDK());
@@ -69,31 +63,25 @@ namespace HM_CameraSDK
             SerialNum.Clear();
             HIVKVisionSDK visionSDK = new HIVKVisionSDK();
             SerialNum = visionSDK.SerialNum();
-            if (SerialNum.Count == 0)
-            {
-                return SerialNum;
-            }
-            else
-				return SerialNum;
+            return SerialNum;
         }
-        private void SetHObjectLibraryValue(string Key, HIVKVisionSDK HivkisionSDK)
+        private void SetHObjectLibraryValue(string Key, HIVKVisionSDK camera)
         {
             foreach (string key in CameraList.Keys)
             {
                 if (key == Key)
                 {
-                    CameraList[Key] = HivkisionSDK;
+                    CameraList[Key] = camera;
                     return;
                 }
             }
-            CameraList.Add(Key, HivkisionSDK);
+            CameraList.Add(Key, camera);
         }
         public List<string> ReturnCameraName()
         {
             if (CameraName.Count == 0)
             {
-                HIVKVisionSDK c6 = new HIVKVisionSDK();
-                CameraName = c6.DeviceListAcq();
+                CameraName = new HIVKVisionSDK().DeviceListAcq();
             }
             return CameraName;
         }
@@ -500,7 +488,7 @@ namespace HM_CameraSDK
                         OutCameraMessageEvent(string.Format("Info: {0}-Set LineMode OK!", CameraName));
                     break;
                 case (int)ParameterName.LineInverter://线路反转
-                    result = m_MyCamera.MV_CC_SetBoolValue_NET("LineInverter", value.ToString().ToLower() == "true" ? true : false);
+                    result = m_MyCamera.MV_CC_SetBoolValue_NET("LineInverter", value.ToString().ToLower() == "true");
                     if (result != MyCamera.MV_OK)
                         OutCameraMessageEvent(string.Format("Error: {0}-Set LineInverter Fail!", CameraName));
                     else
@@ -622,7 +610,7 @@ namespace HM_CameraSDK
         public bool GetLine2Status()
         {
             bool blValue = true;
-            int result = m_MyCamera.MV_CC_SetEnumValue_NET("LineSelector", UInt32.Parse("0"));
+            int result = m_MyCamera.MV_CC_SetEnumValue_NET("LineSelector", 0);
             result = m_MyCamera.MV_CC_GetBoolValue_NET("LineStatus", ref blValue);
             return blValue;
         }
@@ -676,11 +664,11 @@ namespace HM_CameraSDK
                         {
                             if (m_BufForDriver != IntPtr.Zero)
                             {
-                                System.Runtime.InteropServices.Marshal.FreeHGlobal(m_BufForDriver);
+                                Marshal.FreeHGlobal(m_BufForDriver);
                                 m_BufForDriver = IntPtr.Zero;
                             }
 
-                            m_BufForDriver = System.Runtime.InteropServices.Marshal.AllocHGlobal((Int32)stFrameOut.stFrameInfo.nFrameLen);
+                            m_BufForDriver = Marshal.AllocHGlobal((Int32)stFrameOut.stFrameInfo.nFrameLen);
                             if (m_BufForDriver == IntPtr.Zero)
                             {
                                 return;
@@ -705,12 +693,7 @@ namespace HM_CameraSDK
                     }
                     else
                     {
-                        IntPtr conBuffer = IntPtr.Zero;
-                        if (conBuffer == IntPtr.Zero)
-                        {
-                            conBuffer = System.Runtime.InteropServices.Marshal.AllocHGlobal((Int32)(stDisplayInfo.nWidth * stDisplayInfo.nHeight * 3 + 2048));
-                           
-                        }
+                        IntPtr conBuffer = Marshal.AllocHGlobal((Int32)(stDisplayInfo.nWidth * stDisplayInfo.nHeight * 3 + 2048));
                         //ch:转换图像格式为RGB8 | en:Convert Image tpye to RGB8
                         MyCamera.MV_PIXEL_CONVERT_PARAM stConverPixelParam = new MyCamera.MV_PIXEL_CONVERT_PARAM();
                         stConverPixelParam.nWidth = stDisplayInfo.nWidth;
@@ -727,7 +710,7 @@ namespace HM_CameraSDK
                         OutCameraImageEvent(image);
                         StopTime =DateTime.Now;
                         Timepoor=StopTime.Subtract(StartTime).TotalSeconds;
-                        System.Runtime.InteropServices.Marshal.FreeHGlobal(conBuffer);
+                        Marshal.FreeHGlobal(conBuffer);
                     }
                     m_MyCamera.MV_CC_FreeImageBuffer_NET(ref stFrameOut);
                 }
