@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace HM_CXmlOperater
@@ -15,13 +16,13 @@ namespace HM_CXmlOperater
             xmldoc.AppendChild(node);
             XmlNode root = xmldoc.CreateElement("RootNode");
             xmldoc.AppendChild(root);
-            XmlNode pNode1 = xmldoc.CreateNode(XmlNodeType.Element, "NodeNum", null);
-            CreateNode(xmldoc, pNode1, "Num", "");
-            root.AppendChild(pNode1);
-            XmlNode pNode2 = xmldoc.CreateNode(XmlNodeType.Element, "Node0", null);
-            CreateNode(xmldoc, pNode2, "NodeName", "");
-            CreateNode(xmldoc, pNode2, "NodeData", "");
-            root.AppendChild(pNode2);
+            XmlNode nodeNum = xmldoc.CreateNode(XmlNodeType.Element, "NodeNum", null);
+            CreateNode(xmldoc, nodeNum, "Num", "");
+            root.AppendChild(nodeNum);
+            XmlNode node0 = xmldoc.CreateNode(XmlNodeType.Element, "Node0", null);
+            CreateNode(xmldoc, node0, "NodeName", "");
+            CreateNode(xmldoc, node0, "NodeData", "");
+            root.AppendChild(node0);
 
             try
             {
@@ -42,12 +43,12 @@ namespace HM_CXmlOperater
             xmlDoc.AppendChild(newNode);
             XmlNode root = xmlDoc.CreateElement(rootName);
             xmlDoc.AppendChild(root);
-            XmlNode pNode1 = xmlDoc.CreateNode(XmlNodeType.Element, subrootName, null);
-            root.AppendChild(pNode1);
-            XmlNode pNode2 = xmlDoc.CreateNode(XmlNodeType.Element, subsubrootName, null);
-            CreateNode(xmlDoc, pNode2, ElementName, "0");
+            XmlNode subrootNode = xmlDoc.CreateNode(XmlNodeType.Element, subrootName, null);
+            root.AppendChild(subrootNode);
+            XmlNode subsubrootNode = xmlDoc.CreateNode(XmlNodeType.Element, subsubrootName, null);
+            CreateNode(xmlDoc, subsubrootNode, ElementName, "0");
 
-            pNode1.AppendChild(pNode2);
+            subrootNode.AppendChild(subsubrootNode);
 
             try
             {
@@ -72,8 +73,7 @@ namespace HM_CXmlOperater
             string rootName, string subrootName, string subsubrootName, string ElementName, string Value)
         {
             XmlDocument xmlDoc = new XmlDocument();
-            string fileName = xmlFileName;
-            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, @"\\", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string[] split = Regex.Split(xmlFileName, @"\\", RegexOptions.IgnoreCase);
             string folderName = "";
             for (int i = 0; i < split.Length - 1; i++)
             {
@@ -89,7 +89,6 @@ namespace HM_CXmlOperater
                 CreateNewXmlFile(xmlFileName, rootName, subrootName, subsubrootName, ElementName);
             }
 
-            xmlDoc = new XmlDocument();
             xmlDoc.Load(xmlFileName);
 
             XmlNode root = xmlDoc.SelectSingleNode(rootName);
@@ -147,8 +146,7 @@ namespace HM_CXmlOperater
             string rootName, string subrootName, string subsubrootName, string ElementName)
         {
             XmlDocument xmlDoc = new XmlDocument();
-            string fileName = xmlFileName;
-            string[] split = System.Text.RegularExpressions.Regex.Split(fileName, @"\\", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            string[] split = Regex.Split(xmlFileName, @"\\", RegexOptions.IgnoreCase);
             string folderName = "";
             for (int i = 0; i < split.Length - 1; i++)
             {
