@@ -90,9 +90,8 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string str = "IF OBJECT_ID(@tableName,'u') IS NULL SELECT 0 ELSE SELECT 1";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 cmd.Parameters.AddWithValue("@tableName", Datasheet ?? "");
                 object result = cmd.ExecuteScalar();
@@ -106,7 +105,7 @@ namespace HM_SQLSever
                     str = str.Substring(0, str.Length-1) + ")";
                     cmd.Parameters.Clear();
                     cmd.CommandText = str;
-                    result = cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
                     return "Create table";
                 }
                 else return "Table Presence";
@@ -121,9 +120,8 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string str = "SELECT TABLE_NAME as tableName  from information_schema.TABLES where table_name like '绑定数据%'";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 sqlDataReader = cmd.ExecuteReader();
                 if(sqlDataReader.HasRows)
@@ -141,7 +139,7 @@ namespace HM_SQLSever
             {
                 if (sqlDataReader!=null)
                 sqlDataReader.Close();
-                return string.Format("Error:{0}", ex); ;
+                return string.Format("Error:{0}", ex);
             }
             return "Read Complete";
         }
@@ -159,10 +157,7 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string str = "SELECT * FROM " + Datasheet + " ";
-                cmd = this.conn.CreateCommand();
-                cmd.CommandText = str;
                 SqlDataAdapter da = new SqlDataAdapter(str, conn);
                 da.Fill(dataSet);
                 dtb = dataSet.Tables[0];
@@ -183,9 +178,8 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string str = "SELECT COUNT(*) FROM " + Datasheet +" ";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 Count = Convert.ToInt32(cmd.ExecuteScalar());
             }
@@ -206,9 +200,8 @@ namespace HM_SQLSever
             SqlDataReader sqlDataReader = null;
             try
             {
-                SqlCommand cmd = null;
                 string str = string.Format("SELECT TOP {0}* FROM {1}", Count,Datasheet);
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 sqlDataReader = cmd.ExecuteReader();
                 while (sqlDataReader.Read())
@@ -251,7 +244,6 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string data = "";
                 for (int i = 0; i < Name.Length; i++)
                 {
@@ -259,9 +251,9 @@ namespace HM_SQLSever
                 }
                 data = data.Substring(0, (data.Length-1));
                 string str = "CREATE INDEX index_name ON " + Datasheet + "(" +data + ")";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
-                var result = cmd.ExecuteScalar();
+                cmd.ExecuteScalar();
                 return "Create Index";
             }
             catch (Exception ex) { return string.Format("Error:{0}", ex); }
@@ -277,12 +269,11 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
 
                 string str = "CREATE INDEX index_name ON " + Datasheet + "(" + Name + ")";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
-                var result = cmd.ExecuteScalar();
+                cmd.ExecuteScalar();
                 return "Create Index";
             }
             catch (Exception ex) { return string.Format("Error:{0}", ex); }
@@ -299,7 +290,6 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string name = "";
                 string data = "";
                 for (int i = 0; i < Name.Length; i++)
@@ -310,7 +300,7 @@ namespace HM_SQLSever
                 name = name.Substring(0, (name.Length - 1));
                 data = data.Substring(0, (data.Length - 1));
                 string str = "INSERT INTO "+Datasheet+"("+name+")VALUES("+data+")";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 for (int i = 0; i < Name.Length; i++)
                 {
@@ -329,9 +319,8 @@ namespace HM_SQLSever
             SqlDataReader sqlDataReader = null;
             try
             {
-                SqlCommand cmd = null;
-                string str = "SELECT * FROM " + Datasheet + " " +"where"+" "+ Name + " "+"LIKE"+" "+"@data";
-                cmd = this.conn.CreateCommand();
+                string str = "SELECT * FROM " + Datasheet + " where " + Name + " LIKE @data";
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 cmd.Parameters.AddWithValue("@data", "%" + data + "%");
                 sqlDataReader = cmd.ExecuteReader();
@@ -377,9 +366,8 @@ namespace HM_SQLSever
             SqlDataReader sqlDataReader = null;
             try
             {
-                SqlCommand cmd = null;
                 string str = "SELECT * FROM " + Datasheet + " where " + Name +" = @data";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 cmd.Parameters.AddWithValue("@data", data ?? "");
                 sqlDataReader = cmd.ExecuteReader();
@@ -421,9 +409,8 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
-                string str = "DROP TABLE "+Table+"";
-                cmd = this.conn.CreateCommand();
+                string str = "DROP TABLE "+Table;
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 var result = cmd.ExecuteNonQuery();
                 return string.Format("{0}", result);
@@ -465,10 +452,10 @@ namespace HM_SQLSever
             var dtNamesCount = dt.AsEnumerable().GroupBy(g => new { cod = g["cod"].ToString() })
                                .Select(S => new { cod = S.Key.cod, Count = S.Count() }).ToList(); //获取重复集合
 
-            var ss = (from s in dtNamesCount.AsEnumerable() where s.Count > 1 select s).ToList();
+            var duplicates = (from s in dtNamesCount where s.Count > 1 select s).ToList();
 
             List<string > list = new List<string>();
-            foreach(var item in ss)
+            foreach(var item in duplicates)
             {
                 list.Add(item.cod);
             }
@@ -478,7 +465,7 @@ namespace HM_SQLSever
 
         public static DataTable ExcelToDataTable(string pathName, string sheetName)
         {
-            int i = 0;
+            bool isCsv = false;
             DataTable dataTable = new DataTable();
 
             string connStr = string.Empty;
@@ -505,7 +492,7 @@ namespace HM_SQLSever
                 case ".CSV":
                     connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + fileInfo.DirectoryName +
                         ";Extended Properties='Text;FMT=Delimited;HDR=YES'";
-                    i = 1;//csv
+                    isCsv = true;
                     break;
                 default:
                     connStr = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + pathName +
@@ -514,7 +501,7 @@ namespace HM_SQLSever
             }
 
             OleDbConnection conn = new OleDbConnection(connStr);
-            if (i == 0)
+            if (!isCsv)
             {
                 using (OleDbDataAdapter odda = new OleDbDataAdapter(string.Format("select * from [{0}$]", sheetName), conn))
                 {
@@ -572,9 +559,8 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string str = "select Id from T3 intersect select Id from T4";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 SqlDataReader sqlDataReader = cmd.ExecuteReader();
                 while (sqlDataReader.Read())
@@ -598,9 +584,8 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
                 string str = "select Id from T3 intersect select Id from T4";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 SqlDataReader sqlDataReader = cmd.ExecuteReader();
                 while (sqlDataReader.Read())
@@ -620,9 +605,8 @@ namespace HM_SQLSever
 
             try
             {
-                SqlCommand cmd = null;
                 string str = "INSERT INTO T3(Id,Name) (SELECT Id,Name FROM T4)";
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 SqlDataReader sqlDataReader = cmd.ExecuteReader();
                 sqlDataReader.Close();
@@ -644,9 +628,8 @@ namespace HM_SQLSever
             SqlDataReader sqlDataReader = null;
             try
             {
-                SqlCommand cmd = null;
-                string str = "DELETE FROM" + " " + Name;
-                cmd = this.conn.CreateCommand();
+                string str = "DELETE FROM " + Name;
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 sqlDataReader = cmd.ExecuteReader();
                 sqlDataReader.Close();
@@ -671,10 +654,9 @@ namespace HM_SQLSever
             if (SqlSeverState() != "Open") { return "Database Close"; }
             try
             {
-                SqlCommand cmd = null;
-                string str = "DELETE FROM" + " " + Datasheet + " " + "WHERE" + " " + Name + "=" + "@data" + ";";
+                string str = "DELETE FROM " + Datasheet + " WHERE " + Name + "=@data;";
 
-                cmd = this.conn.CreateCommand();
+                SqlCommand cmd = this.conn.CreateCommand();
                 cmd.CommandText = str;
                 cmd.Parameters.AddWithValue("@data", data ?? "");
                 var result = cmd.ExecuteNonQuery();
