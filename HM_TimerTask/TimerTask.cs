@@ -12,9 +12,9 @@ namespace HM_TimerTask
         public static void SetHObjectLibraryValue(string Key)
         {
             TTimer Timer = new TTimer();
-            foreach (string i in _TTimer.Keys)
+            foreach (string key in _TTimer.Keys)
             {
-                if (i == Key)
+                if (key == Key)
                 {
                     _TTimer[Key] = Timer;
                     return;
@@ -24,9 +24,9 @@ namespace HM_TimerTask
         }
         public static void SetHObjectLibraryValue(string Key, TTimer ttimer)
         {
-            foreach (string i in _TTimer.Keys)
+            foreach (string key in _TTimer.Keys)
             {
-                if (i == Key)
+                if (key == Key)
                 {
                     _TTimer[Key] = ttimer;
                     return;
@@ -37,9 +37,9 @@ namespace HM_TimerTask
         }
         public static void GetHObjectLibraryValue(string Key, out TTimer ttimer)
         {
-            foreach (string i in _TTimer.Keys)
+            foreach (string key in _TTimer.Keys)
             {
-                if (i == Key)
+                if (key == Key)
                 {
                     ttimer = _TTimer[Key];
                     return;
@@ -50,9 +50,9 @@ namespace HM_TimerTask
         }
         public static void DelHObjectLibraryValue(string Key)
         {
-            foreach (string i in _TTimer.Keys)
+            foreach (string key in _TTimer.Keys)
             {
-                if (i == Key)
+                if (key == Key)
                 {
                     _TTimer.Remove(Key);
                     return;
